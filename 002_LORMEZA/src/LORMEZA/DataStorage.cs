@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+namespace LORMEZA
+{
+    /// <summary>
+    /// Serializable so the whole save state can be written and read as one object.
+    /// </summary>
+    [System.Serializable]
+    public class DataStorage
+    {
+        public FloatVar[] floats;
+        public BoolVar[] bools;
+        public StringVar[] strings;
+
+        public System.TimeSpan totalTimePlayed;
+
+        public CharacterCreator.SerializeableChosenOptions playerAppearance;
+        public List<ItemInstance> inventory;
+        public List<string> partyMembers;
+        public List<QuestProgress> questLog;
+        public List<string> biosUnlocked;
+    }
+}

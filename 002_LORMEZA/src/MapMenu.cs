@@ -1,0 +1,12 @@
+using DG.Tweening;
+using UnityEngine;
+
+
+/// <summary>
+/// Uses only the shared SubMenu show and hide behaviour.
+/// </summary>
+public class MapMenu : SubMenu
+{
+
+    
+}
