@@ -62,6 +62,7 @@ namespace UnityEngine
             waiting.Clear(); fixedWaiting.Clear(); endOfFrameWaiting.Clear(); sceneLoads.Clear(); scenes.Clear(); assets.Clear();
             loadedScenes.Clear(); loadedScenes[1] = ("", 0); CurrentSceneHandle = 1; nextHandle = 2;
             Time.Reset();
+            Random.InitState(0);
             PlayerPrefs.cache = null;
             onReset?.Invoke();
         }
