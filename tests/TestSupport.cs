@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,18 +19,5 @@ public abstract class EngineTest
         fill?.Invoke(c);
         go.SetActive(true);
         return c;
-    }
-
-    // Sets or reads a private serialized field, as the inspector would.
-    public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
-    public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
-    static FieldInfo Field(Type t, string name)
-    {
-        for (; t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return f;
-        }
-        throw new MissingFieldException(name);
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using TMPro;
-using Yarn.Unity.Effects;
+using static Yarn.Unity.Effects;
 using UnityEngine;
 
 public static class CustomDialogueEffects

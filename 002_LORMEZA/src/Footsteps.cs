@@ -20,11 +20,9 @@ public class Footsteps : MonoBehaviour
     void Start()
     {
         aud = GetComponent<AudioSource>();
-        // Seeded from world heights while Update stores heights relative to this object, so the
-        // first frame's comparison mixes the two.
         lastYs = new float[feet.Length];
         for (int i = 0; i < lastYs.Length; i++)
-            lastYs[i] = feet[i].position.y;
+            lastYs[i] = feet[i].position.y - transform.position.y;
     }
 
     // Update is called once per frame

@@ -55,7 +55,7 @@ public class MusicPlayer : MonoBehaviour
         var cutoff = muffled ? muffledCutoff : unmuffledCutoff;
         // The cutoff tween runs even when the clip stays the same. This lets a track be muffled or
         // unmuffled without restarting it.
-        DOTween.To(() => filter.cutoffFrequency, x => filter.cutoffFrequency = x, cutoff, transitionTime).SetEase(muffled ? Ease.OutCubic : Ease.InCubic);
+        DOTween.To(() => filter.cutoffFrequency, x => filter.cutoffFrequency = x, cutoff, transitionTime < 0 ? this.transitionTime : transitionTime).SetEase(muffled ? Ease.OutCubic : Ease.InCubic);
         
         // A null clip only fades out when something is playing. Loading the clip that is already
         // playing does nothing but the filter tween.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Steamworks;
 using UnityEngine;
 
 namespace LORMEZA
@@ -13,13 +14,35 @@ namespace LORMEZA
         public GenericDictionary<AchievementType, string> steamAchievementId = new GenericDictionary<AchievementType, string>();
         public static bool achievementsInitialized;
 
+        private void Start() {
+            achievementsInitialized = true;
+            if (clearOnStart) {
+                Clear();
+            }
+        }
+
         public void Clear() {
+            foreach (string id in steamAchievementId.Values) {
+                SteamUserStats.ClearAchievement(id);
+            }
+            SteamUserStats.StoreStats();
         }
 
         public void TryUnlock(AchievementType achievement) {
+            if (steamAchievementId.ContainsKey(achievement)) {
+                TryUnlock(steamAchievementId[achievement]);
+            }
         }
 
+        /// <summary>
+        /// Unlocks once; an achievement already unlocked changes nothing.
+        /// </summary>
         public void TryUnlock(string id) {
+            if (achievementsInitialized && SteamUserStats.GetAchievement(id, out bool achieved) && !achieved) {
+                SteamUserStats.SetAchievement(id);
+                SteamUserStats.StoreStats();
+                StartCoroutine(LookAtAchievement());
+            }
         }
 
         /// <summary>

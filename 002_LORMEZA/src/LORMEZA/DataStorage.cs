@@ -15,7 +15,9 @@ namespace LORMEZA
         public BoolVar[] bools;
         public StringVar[] strings;
 
-        public System.TimeSpan totalTimePlayed;
+        // JsonUtility skips TimeSpan, so the play time is stored as ticks.
+        public long totalTicksPlayed;
+        public System.TimeSpan totalTimePlayed { get => new System.TimeSpan(totalTicksPlayed); set => totalTicksPlayed = value.Ticks; }
 
         public CharacterCreator.SerializeableChosenOptions playerAppearance;
         public List<ItemInstance> inventory;

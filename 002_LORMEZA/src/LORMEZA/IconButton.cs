@@ -53,9 +53,7 @@ namespace LORMEZA
             if (glow != null)
             {
                 glow.transform.DOScale(1, lerpTime).SetUpdate(true);
-                // This fade has no SetUpdate(true), so with a time scale of zero the glow stays
-                // visible after deselection.
-                glow.DOColor(new Color(1, 1, 1, 0), lerpTime);
+                glow.DOColor(new Color(1, 1, 1, 0), lerpTime).SetUpdate(true);
             }
             if (label != null) label.SetActive(false);
         }

@@ -9,7 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Yarn;
 using Yarn.Unity;
-using Yarn.Unity.Effects;
+using static Yarn.Unity.Effects;
 using Random = UnityEngine.Random;
 
 namespace LORMEZA

@@ -89,6 +89,10 @@ namespace UnityEngine
             return go;
         }
 
+        static readonly Dictionary<Type, bool> holds = new Dictionary<Type, bool>();
+        static bool HoldsReferences(Type t) => holds.TryGetValue(t, out var h) ? h
+            : holds[t] = SerializedFields.Fields(t).Any(f => !f.FieldType.IsValueType || !f.FieldType.IsPrimitive && !f.FieldType.IsEnum && HoldsReferences(f.FieldType));
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             foreach (var f in SerializedFields.Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map));
@@ -105,7 +109,7 @@ namespace UnityEngine
                     return d.Target is Object t && map.TryGetValue(t, out var nt) ? Delegate.CreateDelegate(d.GetType(), nt, d.Method) : d;
             }
             var type = v.GetType();
-            if (type.IsPrimitive || type.IsEnum || (type.IsValueType && type.Assembly == SerializedFields.stubs)) return v;
+            if (type.IsPrimitive || type.IsEnum || type.IsValueType && !HoldsReferences(type)) return v;
             if (!type.IsValueType && map.TryGetValue(v, out var done)) return done;
             if (v is Array arr)
             {

@@ -154,11 +154,6 @@ namespace UnityEngine
             get => (Vector2)localPosition - AnchorReference;
             set { var r = AnchorReference; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         public Rect rect
         {
             get
@@ -167,30 +162,7 @@ namespace UnityEngine
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Mul(sizeDelta, pivot);
-            set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Mul(d, Vector2.one - pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Mul(sizeDelta, Vector2.one - pivot);
-            set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Mul(d, pivot); }
-        }
-        public enum Axis { Horizontal, Vertical }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var p = ParentSize;
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - (anchorMax.x - anchorMin.x) * p.x, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size - (anchorMax.y - anchorMin.y) * p.y);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-        }
+        // No layout engine: there is nothing to update.
+        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace LORMEZA
+{
+    /// <summary>
+    /// A model that can be held in hand, listed in SharedData.heldItems.
+    /// </summary>
+    public class HeldItem : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace LORMEZA
+{
+    public class Laser : MonoBehaviour
+    {
+    }
+}
