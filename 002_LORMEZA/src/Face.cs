@@ -33,7 +33,7 @@ public class Face : MonoBehaviour
     private Material mouth;
 
     private void Awake() {
-        // Cached once here. Update writes speaking frames to this instance.
+        // Cached here and again when ChooseRandomFace swaps the material. Update writes speaking frames to it.
         mouth = mouthRend.material;
 
         // For blinking
@@ -88,6 +88,7 @@ public class Face : MonoBehaviour
         
         eyeRend.material = eyes[eye];
         mouthRend.material = mouths[mouth];
+        this.mouth = mouthRend.material;
         headRend.material = skins[skin];
         noses[nose].GetComponent<SkinnedMeshRenderer>().material = skins[skin];
     }

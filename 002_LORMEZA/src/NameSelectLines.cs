@@ -76,7 +76,7 @@ public class NameSelectLines : MonoBehaviour
             if (s.Length >= 14)
                 return '\0';
             c = char.ToUpper(c);
-            if (!char.IsLetter(c))
+            if (c < 'A' || c > 'Z')
                 return '\0';
             return c;
         };

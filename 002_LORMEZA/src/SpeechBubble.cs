@@ -45,7 +45,7 @@ public class SpeechBubble : MonoBehaviour
         {
             // Top-left corner of the bubble: 0.2 below the top edge, with the name's left edge
             // inset by padding.
-            var localEndPos = offset + Vector3.up * (size.y / 2 - 0.2f) + Vector3.left * (size.x / 2 - nameText.GetComponent<TextMeshPro>().textBounds.extents.x - padding);
+            var localEndPos = Vector3.up * (size.y / 2 - 0.2f) + Vector3.left * (size.x / 2 - nameText.GetComponent<TextMeshPro>().textBounds.extents.x - padding);
             if (nameInPlace)
             {
                 nameText.transform.position = transform.TransformPoint(localEndPos);

@@ -1,6 +1,7 @@
 // Stand-in for DOTween (DG.Tweening): the DO* shortcuts the game calls; each tween's target is its receiver.
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 
 namespace DG.Tweening
 {
@@ -36,13 +37,15 @@ namespace DG.Tweening
         }
 
         public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration) => DOTween.Make(() => t.anchoredPosition, v => t.anchoredPosition = v, endValue, duration, t);
+        public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration) => DOTween.Make(() => t.sizeDelta, v => t.sizeDelta = v, endValue, duration, t);
         public static Tweener DOFloat(this Material m, float endValue, string property, float duration)
             => DOTween.Make(() => m.GetFloat(property), v => m.SetFloat(property, v), endValue, duration, m);
         public static Tweener DOColor(this SpriteRenderer r, Color endValue, float duration) => DOTween.Make(() => r.color, c => r.color = c, endValue, duration, r);
+        public static Tweener DOColor(this Graphic g, Color endValue, float duration) => DOTween.Make(() => g.color, c => g.color = c, endValue, duration, g);
+        public static Tweener DOFade(this CanvasGroup g, float endValue, float duration) => DOTween.Make(() => g.alpha, a => g.alpha = a, endValue, duration, g);
         public static Tweener DOIntensity(this Light l, float endValue, float duration) => DOTween.Make(() => l.intensity, v => l.intensity = v, endValue, duration, l);
         public static Tweener DOOrthoSize(this Camera c, float endValue, float duration) => DOTween.Make(() => c.orthographicSize, v => c.orthographicSize = v, endValue, duration, c);
         public static Tweener DOSetFloat(this AudioMixer m, string floatName, float endValue, float duration)
             => DOTween.Make(() => { m.GetFloat(floatName, out var v); return v; }, v => m.SetFloat(floatName, v), endValue, duration, m);
-        public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration) => DOTween.Make(() => t.sizeDelta, v => t.sizeDelta = v, endValue, duration, t);
     }
 }

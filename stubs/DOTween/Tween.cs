@@ -117,7 +117,7 @@ namespace DG.Tweening
         readonly DOGetter<T> get;
         readonly DOSetter<T> set;
         readonly Func<T, T, float, T> lerp;
-        internal T start, end;
+        T start, end;
         internal Func<T> endAt;
         internal bool dynamic;
 

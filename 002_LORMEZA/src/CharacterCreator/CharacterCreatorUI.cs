@@ -278,7 +278,7 @@ namespace CharacterCreator
 
             for (int i = 0; i < matBtns.Count; i++)
             {
-                matBtns[i].background.color = i == matIndex ? selectedBtnColor : unselectedBtnColor;
+                matBtns[i].background.color = matBtns[i].matIndex == matIndex ? selectedBtnColor : unselectedBtnColor;
             }
 
             // Only a mouth pick made outside skin mode is remembered.

@@ -120,10 +120,7 @@ namespace CharacterCreator
                     CharacterMeshOptionType type = option.requiredOtherMeshes[i].optionType;
 
                     int choseMat = 0;
-                    // The material index is checked against this option's materialOptions, not the
-                    // dependent's, so ChooseMat on the dependent can still be given an index
-                    // beyond its own list.
-                    if (chara.chosenOptions.ContainsKey(type) && option.materialOptions.Length > chara.chosenOptions[type].chosenMat)
+                    if (chara.chosenOptions.ContainsKey(type) && option.requiredOtherMeshes[i].materialOptions.Length > chara.chosenOptions[type].chosenMat)
                         choseMat = chara.chosenOptions[type].chosenMat;
 
                     // Constructing the dependent recurses, so required parts of required parts are
@@ -249,10 +246,9 @@ namespace CharacterCreator
                     return this;
                 foreach (var depChara in dependentObjects)
                 {
-                    // The direct dependent is returned even when the match was found deeper in its
-                    // subtree.
-                    if (depChara.FindOptionByTypeInTree(type) != null)
-                        return depChara;
+                    var found = depChara.FindOptionByTypeInTree(type);
+                    if (found != null)
+                        return found;
                 }
                 return null;
             }

@@ -161,6 +161,8 @@ namespace LORMEZA
             leftDamager.enabled = false;
             middleCollider.enabled = false;
 
+            endPos = transform.position;
+            endRot = transform.rotation;
             time = 0;
             while (time < lerpToTime)
             {

@@ -237,6 +237,7 @@ namespace LORMEZA
         /// </summary>
         private IEnumerator DoExtender(NameText nameText, LetterI prevLetter, int extNum, Vector3 localStartPos)
         {
+            var restRot = transform.rotation;
             chara = nameText.chara;
             damager.source = nameText.chara.gameObject;
             transform.SetParent(prevLetter.transform, true);
@@ -267,7 +268,7 @@ namespace LORMEZA
                 time += Time.deltaTime;
                 Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
                 transform.position = Vector3.Lerp(startPos, newPos, time / lerpToTime);
-                transform.rotation = Quaternion.Lerp(startRot, startRot, time / lerpToTime);
+                transform.rotation = Quaternion.Lerp(startRot, restRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
         }

@@ -208,6 +208,7 @@ namespace LORMEZA
 
         private IEnumerator DoExtender(NameText nameText, LetterJ prevLetter, int extNum, Vector3 localStartPos)
         {
+            var restRot = transform.rotation;
             transform.SetParent(prevLetter.transform, true);
             transform.localScale = Vector3.one;
             transform.localPosition = Vector3.up * extenderSpace * extNum;
@@ -238,7 +239,7 @@ namespace LORMEZA
                 time += Time.deltaTime;
                 Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
                 transform.position = Vector3.Lerp(startPos, newPos, time / lerpToTime);
-                transform.rotation = Quaternion.Lerp(startRot, startRot, time / lerpToTime);
+                transform.rotation = Quaternion.Lerp(startRot, restRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
         }

@@ -78,7 +78,7 @@ namespace LORMEZA
                 time += Time.deltaTime;
                 Vector3 adjustedStart = nameText.transform.TransformPoint(localStartPos);
                 transform.position = Vector3.Lerp(nameText.chara.transform.TransformPoint(lerpPos), adjustedStart, time / lerpToTime);
-                transform.rotation = Quaternion.Lerp(endRot, startRot, time / lerpToTime);
+                transform.rotation = Quaternion.Lerp(nameText.chara.transform.rotation * endRot, startRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
             nameText.chara.ReturnLetter(this, pos);
@@ -91,7 +91,7 @@ namespace LORMEZA
             lr.SetPosition(0, gunpoint.position);
             // The ray starts half a unit behind the gunpoint, so targets pressed against the
             // muzzle are still hit. Its range is 50, the same as the miss endpoint.
-            if (Physics.Raycast(new Ray(gunpoint.TransformPoint(Vector3.back * 0.5f), gunpoint.forward), out RaycastHit hit, 50f))
+            if (Physics.Raycast(new Ray(gunpoint.TransformPoint(Vector3.back * 0.5f), gunpoint.forward), out RaycastHit hit, 50f, raycastMask))
             {
                 Damager.FindDamageable(hit.collider.gameObject)?.TakeHit(owner, damageType, false);
                 lr.SetPosition(1, hit.point);

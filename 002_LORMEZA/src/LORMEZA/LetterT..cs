@@ -155,6 +155,7 @@ namespace LORMEZA
 
         IEnumerator DoExtender(NameText nameText, LetterT prevLetter, int extNum, Vector3 localStartPos, int letterPos)
         {
+            var restRot = transform.rotation;
             chara = nameText.chara;
             damager.source = nameText.chara.gameObject;
             transform.localScale = prevLetter.transform.localScale;
@@ -191,7 +192,7 @@ namespace LORMEZA
                 time += Time.deltaTime;
                 var newPos = nameText.transform.TransformPoint(localStartPos);
                 transform.position = Vector3.Lerp(startPos, newPos, time / lerpToTime);
-                transform.rotation = Quaternion.Lerp(startRot, startRot, time / lerpToTime);
+                transform.rotation = Quaternion.Lerp(startRot, restRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
             nameText.chara.ReturnLetter(this, letterPos);

@@ -247,7 +247,7 @@ namespace LORMEZA
             }
             else
             {
-                return extent.x / Mathf.Cos(90 * Mathf.Deg2Rad - angle);
+                return extent.x / Mathf.Cos(90 * Mathf.Deg2Rad + angle);
             }
         }
 

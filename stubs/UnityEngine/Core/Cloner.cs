@@ -30,6 +30,27 @@ namespace UnityEngine
             return cache[type] = list.ToArray();
         }
 
+        // As Unity's serializer does for a new component or asset: the game's serialized strings,
+        // arrays, lists and plain serializable objects start empty rather than null.
+        internal static void Init(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(obj.GetType()))
+            {
+                if (f.DeclaringType.Assembly == stubs || f.GetValue(obj) != null) continue;
+                var t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(obj, "");
+                else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(obj, Activator.CreateInstance(t));
+                else if (!typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    var v = Activator.CreateInstance(t);
+                    Init(v, depth + 1);
+                    f.SetValue(obj, v);
+                }
+            }
+        }
+
         internal static bool Serializable(Type t, bool reference = false)
         {
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());

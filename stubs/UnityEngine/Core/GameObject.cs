@@ -73,6 +73,7 @@ namespace UnityEngine
                 return transform;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            SerializedFields.Init(c);
             Attach(c);
             Engine.Refresh(this);
             return c;

@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
 
@@ -23,7 +25,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
         {
-            var obj = Activator.CreateInstance(type, true);
+            var obj = New(type);
             FromJsonOverwrite(json, obj);
             return obj;
         }
@@ -32,6 +34,10 @@ namespace UnityEngine
             using var doc = JsonDocument.Parse(json);
             ReadObject(doc.RootElement, obj);
         }
+
+        // Like Unity, a type without a parameterless constructor is made without running one.
+        static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
         static void WriteObject(Utf8JsonWriter w, object obj)
         {
@@ -67,7 +73,7 @@ namespace UnityEngine
                 w.WriteEndArray();
             }
             // Unity writes a null plain object as a default one.
-            else WriteObject(w, v ?? Activator.CreateInstance(t, true));
+            else WriteObject(w, v ?? New(t));
         }
 
         static void ReadObject(JsonElement e, object obj)
@@ -97,7 +103,7 @@ namespace UnityEngine
                 list.CopyTo(arr, 0);
                 return arr;
             }
-            var obj = current ?? Activator.CreateInstance(t, true);
+            var obj = current ?? New(t);
             ReadObject(e, obj);
             return obj;
         }

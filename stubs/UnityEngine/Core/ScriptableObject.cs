@@ -9,6 +9,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedFields.Init(so);
             so.name = "";
             Engine.Send(so, "Awake");
             Engine.Send(so, "OnEnable");
