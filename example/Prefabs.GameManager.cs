@@ -135,6 +135,16 @@ public static partial class Prefabs
         ui.interactPrompt.label = Add<TextMeshProUGUI>(ui.interactPrompt.transform, "Label", true);
         ui.interactPrompt.gameObject.SetActive(false);
 
+        var map = ui.buttonMap = Add<ButtonMap>(ui.hud.transform, "Button Map", true);
+        map.actionBtn = Add<TextMeshProUGUI>(map.transform, "Action", true);
+        map.abilityBtns = Enumerable.Range(1, 7).Select(i => Add<TextMeshProUGUI>(map.transform, "Ability " + i, true)).ToArray();
+
+        var menus = ui.menus = Add<Menus>(t, "Menus", true);
+        menus.rect = (RectTransform)menus.transform;
+        menus.closedPosition = new Vector2(-400, 0);
+        menus.defaultButton = Button(menus.transform, "Resume");
+        menus.defaultButton.GetComponent<IconButton>().onPress.AddListener(ui.CloseMenus);
+
         ui.settings = Settings(t, mixer);
         ui.settings.gameObject.SetActive(false);
         return ui;
