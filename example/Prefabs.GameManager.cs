@@ -138,12 +138,33 @@ public static partial class Prefabs
         var map = ui.buttonMap = Add<ButtonMap>(ui.hud.transform, "Button Map", true);
         map.actionBtn = Add<TextMeshProUGUI>(map.transform, "Action", true);
         map.abilityBtns = Enumerable.Range(1, 7).Select(i => Add<TextMeshProUGUI>(map.transform, "Ability " + i, true)).ToArray();
+        var gamepad = Child(map.transform, "Gamepad Layout").transform;
+        gamepad.position = new Vector3(0, -100, 0);
+        map.movingElements = new[] { new ButtonMapElement { ob = map.actionBtn.transform, KeyboardPos = Child(map.transform, "Keyboard Layout").transform, GamepadPos = gamepad } };
 
         var menus = ui.menus = Add<Menus>(t, "Menus", true);
-        menus.rect = (RectTransform)menus.transform;
-        menus.closedPosition = new Vector2(-400, 0);
-        menus.defaultButton = Button(menus.transform, "Resume");
+        var panel = menus.rect = (RectTransform)Child(menus.transform, "Panel", true).transform;
+        panel.anchoredPosition = menus.closedPosition = new Vector2(-400, 0);
+        menus.defaultButton = Button(panel, "Resume");
         menus.defaultButton.GetComponent<IconButton>().onPress.AddListener(ui.CloseMenus);
+        var mapPage = Add<MapMenu>(menus.transform, "Map Page", true);
+        mapPage.canvasGroup = mapPage.gameObject.AddComponent<CanvasGroup>();
+        mapPage.canvasGroup.alpha = 0;
+        mapPage.defaultSelected = Add<Button>(mapPage.transform, "Back", true);
+        menus.submenus = new SubMenu[] { mapPage };
+        var mapBtn = Button(panel, "Map");
+        mapBtn.onPress.AddListener(() => menus.OpenSubMenu(0));
+        menus.subMenuBtns = new Selectable[] { mapBtn };
+        var quit = Button(panel, "Quit");
+        quit.onPress.AddListener(ui.Quit);
+        menus.otherBtns = new Selectable[] { quit };
+        ui.quitBtn = quit.gameObject;
+
+        var card = ui.areaCard = Add<AreaCard>(t, "Area Card", true);
+        card.text = card.gameObject.AddComponent<TextMeshProUGUI>();
+        card.typewriter = card.gameObject.AddComponent<Febucci.UI.Core.TypewriterCore>();
+        card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
+        card.gameObject.SetActive(false);
 
         ui.settings = Settings(t, mixer);
         ui.settings.gameObject.SetActive(false);

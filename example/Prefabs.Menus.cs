@@ -93,7 +93,8 @@ public static partial class Prefabs
         row.SetActive(false);
         var item = row.AddComponent<SaveSelectListItem>();
         item.rectTransform = (RectTransform)row.transform;
-        item.button = Button(row.transform, "Save");
+        item.button = row.AddComponent<IconButton>();
+        item.button.icon = Child(row.transform, "Icon", true).transform;
         item.nameLabel = Add<TextMeshProUGUI>(row.transform, "Name", true);
         Engine.MakeAsset(row);
         return item;

@@ -153,7 +153,7 @@ public class LettersIToQTests : EngineTest
             k.lerpPos = new Vector3(0, 1, 1);
             k.damager = k.gameObject.AddComponent<Damager>();
             k.damageCollider = Box(k.gameObject.AddComponent<BoxCollider>(), 0.3f);
-            k.onHit = new UnityEvent();
+            k.gameObject.AddComponent<Rigidbody>().isKinematic = true;
         }));
         var k = (LetterK)chara.nameText.letters[0];
         int hits = 0;
@@ -214,7 +214,7 @@ public class LettersIToQTests : EngineTest
             m.leftHandGoal = Prefabs.Child(m.transform, "Left").transform;
             m.leftHandGoal.localPosition = Vector3.left * 0.3f;
             m.rightHandGoal = Prefabs.Child(m.transform, "Right").transform;
-            m.onHit = new UnityEvent();
+            m.gameObject.AddComponent<Rigidbody>().isKinematic = true;
             Box(m.gameObject.AddComponent<BoxCollider>(), 0.3f);
         }));
         var anim = chara.GetComponent<Animator>();
@@ -256,7 +256,7 @@ public class LettersIToQTests : EngineTest
             n.lerpPos = new Vector3(0, 0.5f, 1.5f);
             n.stayTime = 1;
             n.anim = n.gameObject.AddComponent<Animator>();
-            (n.onTopHit, n.onBottomHit) = (new UnityEvent(), new UnityEvent());
+            n.gameObject.AddComponent<Rigidbody>().isKinematic = true;
             var pad = Box(n.gameObject.AddComponent<BoxCollider>(), 1);
             pad.size = new Vector3(3, 1, 1);
             n.cols = new Collider[] { pad };

@@ -50,32 +50,6 @@ public class MenuTests : EngineTest
         return row;
     }
 
-    // The pause menu (a map page, a Quit button) and the HUD's control hints, as the game's UI holds them.
-    static Menus Hud(GameManager gm)
-    {
-        var menus = gm.ui.menus = Prefabs.Add<Menus>(gm.ui.transform, "Menus", true);
-        var panel = menus.rect = (RectTransform)Prefabs.Child(menus.transform, "Panel", true).transform;
-        panel.anchoredPosition = menus.closedPosition = new Vector2(-600, 0);
-        var map = Prefabs.Add<MapMenu>(menus.transform, "Map Page", true);
-        map.canvasGroup = map.gameObject.AddComponent<CanvasGroup>();
-        map.canvasGroup.alpha = 0;
-        map.defaultSelected = Prefabs.Add<Button>(map.transform, "Back", true);
-        menus.submenus = new SubMenu[] { map };
-        menus.defaultButton = Prefabs.Button(panel, "Map");
-        ((IconButton)menus.defaultButton).onPress.AddListener(() => menus.OpenSubMenu(0));
-        menus.subMenuBtns = new[] { menus.defaultButton };
-        menus.otherBtns = new Selectable[] { Prefabs.Button(panel, "Quit") };
-        ((IconButton)menus.otherBtns[0]).onPress.AddListener(gm.ui.Quit);
-
-        var hints = gm.ui.buttonMap = Prefabs.Add<ButtonMap>(gm.ui.hud.transform, "Controls", true);
-        Texts(hints, "actionBtn");
-        hints.abilityBtns = Enumerable.Range(1, 7).Select(i => Prefabs.Add<TextMeshProUGUI>(hints.transform, "Ability " + i, true)).ToArray();
-        var element = new ButtonMapElement { ob = hints.actionBtn.transform, KeyboardPos = Prefabs.Child(hints.transform, "Keyboard").transform, GamepadPos = Prefabs.Child(hints.transform, "Gamepad").transform };
-        element.GamepadPos.position = new Vector3(0, -100, 0);
-        hints.movingElements = new[] { element };
-        return menus;
-    }
-
     // The player in play, named by the manager, after its Start.
     static PlayerController Player(GameManager gm, string name = "ABCD")
     {
@@ -183,7 +157,6 @@ public class MenuTests : EngineTest
         PlayerPrefs.SetFloat("camShake", .5f);
         PlayerPrefs.SetInt("forceGlyphs", 1);
         PlayerPrefs.SetInt("glyphOption", 0);
-        Hud(gm);
         gm.ui.buttonMap.UpdateKeyboardState(false);
         Engine.Run(0.6f);
         var settings = Title().settingsScreen;
@@ -210,7 +183,7 @@ public class MenuTests : EngineTest
     public void MENU5_PauseMenu()
     {
         var gm = Game();
-        var menus = Hud(gm);
+        var menus = gm.ui.menus;
         Player(gm);
         gm.money = 7;
         gm.transitioning = true;
@@ -237,7 +210,7 @@ public class MenuTests : EngineTest
     public void MENU6_PauseSubPages()
     {
         var gm = Game();
-        var menus = Hud(gm);
+        var menus = gm.ui.menus;
         var map = menus.submenus[0];
         Engine.Step();
         gm.ui.OpenMenus();
@@ -264,9 +237,13 @@ public class MenuTests : EngineTest
     public void MENU7_QuitToTitleWishlist()
     {
         var gm = Game();
+        var menus = gm.ui.menus;
         Engine.RegisterScene("mainMenu", () => { });
-        Time.timeScale = 0;
-        gm.ui.Quit();
+        Engine.Step();
+        gm.ui.OpenMenus();
+        Engine.Run(0.5f);
+        Assert.Equal(0, Time.timeScale);
+        Click(menus.rect, "Quit");
         Engine.Step();
         Assert.Equal((1f, "mainMenu"), (Time.timeScale, SceneManager.GetActiveScene().name));
         gm.ui.Wishlist();
@@ -380,8 +357,7 @@ public class MenuTests : EngineTest
         var data = Prefabs.Asset<SharedData>("SharedData");
         var names = new[] { "ANNA", "BOB", "CID", "DOT", "EVE", "FAY", "GUS", "HAL" };
         foreach (var n in names)
-            data.characters[n.ToLower()] = Prefabs.Asset<CharacterProfile>(n);
-        foreach (var c in data.characters) c.Value.charaName = c.Value.name;
+            (data.characters[n.ToLower()] = Prefabs.Asset<CharacterProfile>(n)).charaName = n;
         var anna = data.characters["anna"];
         anna.body = "Sister of {bob}.";
         anna.chosenOptions = new CharacterCreator.SerializeableChosenOptions(new List<CharacterCreator.SerializeableChosenOption>(), 1);
@@ -392,7 +368,6 @@ public class MenuTests : EngineTest
         {
             var preview = b.charaPreview = Prefabs.Add<CharacterCreator.CreatedCharacter>(b.transform, "Preview");
             preview.animator = preview.gameObject.AddComponent<Animator>();
-            preview.referenceBones = new Transform[0];
             preview.options = Prefabs.Asset<CharacterCreator.CharacterOptions>("Options");
             preview.options.skinMaterialOptions = new[] { new CharacterCreator.SkinOption(), new CharacterCreator.SkinOption() };
             b.characCam = Prefabs.Child(b.transform, "Camera");
@@ -427,7 +402,6 @@ public class MenuTests : EngineTest
             data.letterDescriptions.Add(d);
         }
         var gm = Game(data);
-        Hud(gm);
         var player = Player(gm, "ABCD");
         gm.SetBlock(true);
         var page = Page<ButtonAssignment>(b =>
@@ -466,7 +440,6 @@ public class MenuTests : EngineTest
     public void MENU13_HudControlHints()
     {
         var gm = Game();
-        Hud(gm);
         var hints = gm.ui.buttonMap;
         var player = Player(gm, "ABC");
         hints.Set("ABC", new[] { 0, 2, 5 });
@@ -506,7 +479,6 @@ public class MenuTests : EngineTest
     public void MENU15_InteractionPrompt()
     {
         var gm = Game();
-        Hud(gm);
         gm.ui.GetComponent<Canvas>().scaleFactor = 2;
         var player = Player(gm);
         player.transform.position = new Vector3(1, 0, 10);
@@ -551,7 +523,7 @@ public class MenuTests : EngineTest
     public void MENU17_MenuClawGag()
     {
         var gm = Game();
-        var menus = Hud(gm);
+        var menus = gm.ui.menus;
         Player(gm);
         int finished = 0;
         var claw = Make<MenuClaw>(c =>

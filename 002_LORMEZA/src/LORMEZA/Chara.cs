@@ -243,6 +243,8 @@ namespace LORMEZA
             letter.owner = this;
             letter.released = false;
             letter.newKeyEvent = false;
+            // A letter out of its slot no longer follows the name; each letter finds its way back itself.
+            letter.transform.SetParent(null, true);
             letter.StartCoroutine(letter.DoActionAsync(nameText, letterPos));
             return letter;
         }

@@ -317,7 +317,8 @@ namespace LORMEZA
         {
             if (name == "player")
                 return playerInst;
-            return FindObjectsByType<Chara>(FindObjectsSortMode.None).FirstOrDefault(c => c.charaName == name);
+            // Names are upper case on screen; a script may write them in any case ("Bob: ...").
+            return FindObjectsByType<Chara>(FindObjectsSortMode.None).FirstOrDefault(c => string.Equals(c.charaName, name, System.StringComparison.OrdinalIgnoreCase));
         }
 
         public static string CharaName(string key)

@@ -110,11 +110,12 @@ namespace LORMEZA
             time = 0;
             // The whole letter is recentred between the halves so the return lerp starts from
             // where they ended up.
+            Vector3 leftWorld = leftHalf.transform.position, rightWorld = rightHalf.transform.position;
             transform.position = (leftHalf.transform.position + rightHalf.transform.position) / 2;
             endPos = transform.position;
 
-            Vector3 leftStart = leftHalf.transform.localPosition;
-            Vector3 rightStart = rightHalf.transform.localPosition;
+            Vector3 leftStart = transform.InverseTransformPoint(leftWorld);
+            Vector3 rightStart = transform.InverseTransformPoint(rightWorld);
             // Resting local offsets of the two halves; they close back to these while the letter
             // travels home.
             Vector3 leftEnd = new Vector3(-0.044f, 0, 0);

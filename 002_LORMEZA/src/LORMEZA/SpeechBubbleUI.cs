@@ -767,7 +767,7 @@ namespace LORMEZA {
             }
             else
             {
-                return (size.x)/Mathf.Cos(Mathf.PI/2-angle);
+                return (size.x)/Mathf.Cos(Mathf.PI/2-flippedAngle);
             }
         }
 

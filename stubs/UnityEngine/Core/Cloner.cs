@@ -114,6 +114,18 @@ namespace UnityEngine
         static bool HoldsReferences(Type t) => holds.TryGetValue(t, out var h) ? h
             : holds[t] = SerializedFields.Fields(t).Any(f => !f.FieldType.IsValueType || !f.FieldType.IsPrimitive && !f.FieldType.IsEnum && HoldsReferences(f.FieldType));
 
+        // A listener is re-pointed like a persistent call: at the copy of its object, or, for a lambda,
+        // at a copy of its captured variables with the objects among them re-pointed.
+        static object CopyTarget(object target, Dictionary<object, object> map)
+        {
+            if (target is Object o) return map.TryGetValue(o, out var m) ? m : o;
+            if (target == null || !target.GetType().IsDefined(typeof(CompilerGeneratedAttribute))) return target;
+            var closure = RuntimeHelpers.GetUninitializedObject(target.GetType());
+            foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                f.SetValue(closure, CopyTarget(f.GetValue(target), map));
+            return closure;
+        }
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             foreach (var f in SerializedFields.Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map));
@@ -127,7 +139,8 @@ namespace UnityEngine
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
                 case string _: return v;
                 case Delegate d:
-                    return d.Target is Object t && map.TryGetValue(t, out var nt) ? Delegate.CreateDelegate(d.GetType(), nt, d.Method) : d;
+                    var target = CopyTarget(d.Target, map);
+                    return target == d.Target ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method);
             }
             var type = v.GetType();
             if (type.IsPrimitive || type.IsEnum || type.IsValueType && !HoldsReferences(type)) return v;
