@@ -27,11 +27,6 @@ namespace UnityEngine
             double at = Time.timeD + seconds;
             return Wait(() => Time.timeD + 1e-6 >= at, cancellationToken);
         }
-        public static Awaitable NextFrameAsync(CancellationToken cancellationToken = default)
-        {
-            int f = Time.frameCount;
-            return Wait(() => Time.frameCount > f, cancellationToken);
-        }
         static Awaitable Wait(Func<bool> ready, CancellationToken ct)
         {
             var a = new Awaitable();

@@ -92,7 +92,6 @@ namespace UnityEngine
             var t = (Transform)Activator.CreateInstance(src.GetType(), true);
             var go = new GameObject(src.name, t, Engine.CurrentSceneHandle) { tag = src.gameObject.tag, layer = src.gameObject.layer };
             go.self = src.gameObject.self;
-            go.hideFlags = src.gameObject.hideFlags;
             map[src.gameObject] = go;
             map[src] = t;
             foreach (var c in src.gameObject.components.Skip(1))

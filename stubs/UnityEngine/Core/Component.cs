@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (core): Component, Behaviour and MonoBehaviour with coroutines and Invoke.
 using System;
 using System.Collections;
-using System.Threading;
 
 namespace UnityEngine
 {
@@ -37,10 +36,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] CancellationTokenSource cts;
-        public CancellationToken destroyCancellationToken => (cts ??= new CancellationTokenSource()).Token;
-        internal void CancelDestroyToken() => cts?.Cancel();
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (!gameObject.activeInHierarchy)
@@ -67,8 +62,5 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, every = repeatRate });
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

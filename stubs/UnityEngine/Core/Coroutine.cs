@@ -99,7 +99,6 @@ namespace UnityEngine
     {
         public bool isDone { get; private set; }
         public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Finish() { isDone = true; completed?.Invoke(this); }
     }

@@ -14,8 +14,6 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
     }
 
     public static class Application

@@ -69,7 +69,7 @@ namespace UnityEngine
         static void Silence(Object o)
         {
             o.destroyed = true;
-            if (o is GameObject go) foreach (var c in go.components) { c.destroyed = true; (c as MonoBehaviour)?.CancelDestroyToken(); }
+            if (o is GameObject go) foreach (var c in go.components) c.destroyed = true;
         }
 
         // ---- the frame ----
@@ -250,7 +250,6 @@ namespace UnityEngine
             {
                 if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
                 if (b.awoken) Send(b, "OnDestroy");
-                b.CancelDestroyToken();
                 foreach (var co in coroutines) if (co.owner == b) co.done = true;
                 invokes.RemoveAll(i => i.owner == b);
             }
@@ -267,7 +266,6 @@ namespace UnityEngine
                     .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethod);
             return methods[(type, name)] = m;
         }
-        internal static bool HasMessage(Object target, string name) => FindMessage(target.GetType(), name) != null;
 
         // Calls a message method found by name (private ones too); an exception is logged, as Unity does.
         internal static void Send(Object target, string name, object arg = null)

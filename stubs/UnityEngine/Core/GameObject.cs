@@ -6,8 +6,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
     public sealed class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
@@ -53,7 +51,6 @@ namespace UnityEngine
         public bool activeSelf => self;
         public bool activeInHierarchy => activeInTree && transform.root.gameObject.sceneHandle != Scene.AssetHandle;
         internal bool activeInTree => self && !destroyed && (!transform.parent || transform.parent.gameObject.activeInTree);
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -108,6 +105,5 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => Engine.AllObjects(false).FirstOrDefault(g => g.name == name);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects(false).FirstOrDefault(g => g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects(false).Where(g => g.tag == tag).ToArray();
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     [Serializable]
     public class Object
@@ -19,7 +18,6 @@ namespace UnityEngine
         [NonSerialized] internal bool destroyed;
         [NonSerialized] internal float destroyAt = -1;
         [NonSerialized] string objName;
-        [NonSerialized] public HideFlags hideFlags;
 
         public Object()
         {
@@ -72,8 +70,5 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
             => Engine.AllLive(inactive == FindObjectsInactive.Include).OfType<T>().ToArray();
         public static T FindFirstObjectByType<T>() where T : Object => Engine.AllLive(false).OfType<T>().FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
     }
 }

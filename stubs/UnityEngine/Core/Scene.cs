@@ -14,9 +14,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) => this.handle = handle;
         public string name => handle == DontDestroyHandle ? "DontDestroyOnLoad" : Engine.loadedScenes.TryGetValue(handle, out var s) ? s.name : null;
         public int buildIndex => Engine.loadedScenes.TryGetValue(handle, out var s) ? s.index : -1;
-        public bool isLoaded => handle == DontDestroyHandle || Engine.loadedScenes.ContainsKey(handle);
-        public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects() { int h = handle; return Engine.AllObjects(true).Where(g => !g.transform.parent && g.sceneHandle == h).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;

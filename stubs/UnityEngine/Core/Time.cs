@@ -9,12 +9,7 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float unscaledDeltaTime => 1f / 60;
         public static float deltaTime => Engine.inFixedStep ? fixedDeltaTime : unscaledDeltaTime * timeScale;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float time => (float)(Engine.inFixedStep ? fixedTimeD : timeD);
-        public static float fixedTime => (float)fixedTimeD;
-        public static float unscaledTime => (float)unscaledTimeD;
-        public static float realtimeSinceStartup => (float)unscaledTimeD;
         public static float timeSinceLevelLoad => (float)timeSinceLevelLoadD;
 
         internal static void BeginFrame()

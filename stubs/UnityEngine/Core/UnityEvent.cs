@@ -14,12 +14,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] internal List<Delegate> calls = new List<Delegate>();
-        public void RemoveAllListeners() => calls.Clear();
-        public int GetPersistentEventCount() => calls.Count;
-        protected void Call(params object[] args)
-        {
-            foreach (var d in calls.ToArray()) d.DynamicInvoke(args);
-        }
     }
 
     [Serializable]

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) => p.x >= x && p.x < xMax && p.y >= y && p.y < yMax;
         public bool Contains(Vector3 p) => Contains((Vector2)p);
-        public bool Overlaps(Rect o) => o.xMax > x && o.x < xMax && o.yMax > y && o.y < yMax;
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture,
             "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
@@ -97,7 +96,6 @@ namespace UnityEngine
         public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
 
         public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
 
         public bool Raycast(Ray ray, out float enter)
         {
@@ -116,7 +114,6 @@ namespace UnityEngine
 
         public Vector3 origin { get; set; }
         public Vector3 direction { get => dir; set => dir = value.normalized; }
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
         public override string ToString() => $"Origin: {origin}, Dir: {dir}";
     }
 }

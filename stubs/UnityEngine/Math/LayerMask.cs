@@ -22,7 +22,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

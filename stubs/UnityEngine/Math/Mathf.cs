@@ -44,12 +44,6 @@ namespace UnityEngine
             return length - MathF.Abs(t - length);
         }
 
-        public static float DeltaAngle(float current, float target)
-        {
-            float d = Repeat(target - current, 360f);
-            return d > 180f ? d - 360f : d;
-        }
-
         public static bool Approximately(float a, float b) =>
             MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8f);
     }

@@ -56,15 +56,6 @@ namespace UnityEngine
             return m <= maxDelta || m == 0f ? target : cur + d / m * maxDelta;
         }
 
-        public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
-
-        public static Vector3 Project(Vector3 v, Vector3 onNormal)
-        {
-            float s = Dot(onNormal, onNormal);
-            return s < Mathf.Epsilon ? zero : onNormal * (Dot(v, onNormal) / s);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
 
         public static float Angle(Vector3 from, Vector3 to)
         {
