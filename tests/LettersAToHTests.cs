@@ -11,21 +11,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // Letters A to H: each used from a player's name through its quick action, as the game does.
-public class LettersAToHTests : EngineTest
+public class LettersAToHTests : LetterTest
 {
-    static Chara Player(string name, PlayerController prefab)
-    {
-        var gm = Object.Instantiate(Prefabs.GameManager()).GetComponent<GameManager>();
-        gm.playerName = name;
-        gm.sharedData.playerCharacter = prefab;
-        var player = Object.Instantiate(prefab).GetComponent<Chara>();
-        Engine.Step(1);
-        return player;
-    }
-    static Chara Player(string name, params Letter[] letters) => Player(name, Prefabs.Player(letters));
-
-    static void Press(int n) => InputAction.Press("Gameplay/QuickAction" + n);
-    static void Release(int n) => InputAction.Release("Gameplay/QuickAction" + n);
 
     // A prefab: T on an inactive root, filled as the inspector would, kept as an asset.
     static T Prefab<T>(Action<T> fill = null) where T : Component
@@ -63,14 +50,11 @@ public class LettersAToHTests : EngineTest
 
     static Material Mat(string name) => new Material { name = name };
 
-    // The letter came back once: the used one is gone, a fresh one rests in its slot, nothing else is out or held.
+    // Besides coming back once, nothing else of the name is out.
     static void Returned(Chara chara, int pos, Letter used)
     {
-        var fresh = chara.nameText.letters[pos];
-        Assert.True(used == null && fresh != null && fresh.owner == null);
-        Assert.Same(chara.nameText.transform, fresh.transform.parent);
+        AssertBack(chara, used, pos);
         Assert.Equal(chara.nameText.letters.Count(l => l != null), chara.nameText.GetComponentsInChildren<Letter>().Length);
-        Assert.Empty(chara.heldLetters);
     }
 
     static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.01f, $"{expected} != {actual}");

@@ -9,18 +9,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // Letters I to Q, each used from a player's name through its quick action.
-public class LettersIToQTests : EngineTest
+public class LettersIToQTests : LetterTest
 {
-    static Chara Player(string name, params Letter[] letters)
-    {
-        Game().playerName = name;
-        var player = Object.Instantiate(Prefabs.Player(letters)).GetComponent<Chara>();
-        Engine.Step(1);
-        return player;
-    }
 
-    static void Press(int n) => InputAction.Press("Gameplay/QuickAction" + n);
-    static void Release(int n) => InputAction.Release("Gameplay/QuickAction" + n);
 
     // A letter prefab: T on a root (unit scale when out), filled as the inspector would.
     static T Prefab<T>(Action<T> fill) where T : Letter
@@ -48,14 +39,6 @@ public class LettersIToQTests : EngineTest
         Box(c as Collider ?? c.gameObject.AddComponent<BoxCollider>(), size, trigger);
     });
 
-    // The used letter is gone, a fresh one rests in its slot and nothing is held.
-    static void AssertBack(Chara chara, Letter used, int pos)
-    {
-        var fresh = chara.nameText.letters[pos];
-        Assert.True(used == null && fresh != null && fresh.owner == null);
-        Assert.Same(chara.nameText.transform, fresh.transform.parent);
-        Assert.Empty(chara.heldLetters);
-    }
 
     [Fact]
     public void CHARI_SwordCombo()

@@ -9,19 +9,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // Letters R to Z, each used from a player's name through its quick action.
-public class LettersRToZTests : EngineTest
+public class LettersRToZTests : LetterTest
 {
-    static Chara Player(string name, params Letter[] letters)
-    {
-        Game().playerName = name;
-        var player = Object.Instantiate(Prefabs.Player(letters)).GetComponent<Chara>();
-        Engine.Step(1);
-        return player;
-    }
 
     static Chara Npc(Vector3 pos) => Object.Instantiate(Prefabs.Npc(), pos, Quaternion.identity).GetComponent<Chara>();
-    static void Press(int n) => InputAction.Press("Gameplay/QuickAction" + n);
-    static void Release(int n) => InputAction.Release("Gameplay/QuickAction" + n);
     static Transform Child(Component c, string name) => Prefabs.Child(c.transform, name).transform;
     static Func<int> Counter(UnityEvent e) { int n = 0; e.AddListener(() => n++); return () => n; }
 
@@ -68,14 +59,6 @@ public class LettersRToZTests : EngineTest
         Box(holder.AddComponent<C>(), 1, trigger);
     });
 
-    // The used letter is gone, a fresh one rests in its slot and nothing is held.
-    static void AssertBack(Chara chara, Letter used, int pos)
-    {
-        var fresh = chara.nameText.letters[pos];
-        Assert.True(used == null && fresh != null && fresh.owner == null);
-        Assert.Same(chara.nameText.transform, fresh.transform.parent);
-        Assert.Empty(chara.heldLetters);
-    }
 
     static LetterR R() => Prefab<LetterR>(r =>
     {

@@ -381,8 +381,10 @@ public class TalkTests : EngineTest
         BottomText Text() => Make<BottomText>(b => b.textbox = Prefabs.Add<TextMeshProUGUI>(b.transform, "Text", true));
         var gone = Text();
         var kept = Text();
+        var manual = Text();
         gone.StartCoroutine(gone.ShowText("abc"));
         kept.StartCoroutine(kept.ShowText("abc", persist: true));
+        manual.StartCoroutine(manual.ShowText("abc", autoAdvance: false));
         Engine.Step(7); // 0.05 s a step
         Assert.Equal(1, gone.textbox.maxVisibleCharacters);
         Engine.Step(6);
@@ -390,7 +392,10 @@ public class TalkTests : EngineTest
         Engine.Run(2.9f);
         Assert.True(gone.gameObject.activeSelf);
         Engine.Run(0.2f);
-        Assert.Equal((false, true), (gone.gameObject.activeSelf, kept.gameObject.activeSelf));
+        Assert.Equal((false, true, true), (gone.gameObject.activeSelf, kept.gameObject.activeSelf, manual.gameObject.activeSelf));
+        Input.PressButton("Action");
+        Engine.Step();
+        Assert.False(manual.gameObject.activeSelf);
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using System;
+using LORMEZA;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,5 +30,32 @@ public abstract class EngineTest
         fill?.Invoke(c);
         go.SetActive(true);
         return c;
+    }
+}
+
+// Letters are used from a player's name through its quick actions, as the game does.
+public abstract class LetterTest : EngineTest
+{
+    protected static Chara Player(string name, PlayerController prefab)
+    {
+        var gm = Game();
+        gm.playerName = name;
+        gm.sharedData.playerCharacter = prefab;
+        var player = UnityEngine.Object.Instantiate(prefab).GetComponent<Chara>();
+        Engine.Step(1);
+        return player;
+    }
+    protected static Chara Player(string name, params Letter[] letters) => Player(name, Prefabs.Player(letters));
+
+    protected static void Press(int n) => InputAction.Press("Gameplay/QuickAction" + n);
+    protected static void Release(int n) => InputAction.Release("Gameplay/QuickAction" + n);
+
+    // The letter came back once: the used one is gone, a fresh one rests in its slot and nothing is held.
+    protected static void AssertBack(Chara chara, Letter used, int pos)
+    {
+        var fresh = chara.nameText.letters[pos];
+        Assert.True(used == null && fresh != null && fresh.owner == null);
+        Assert.Same(chara.nameText.transform, fresh.transform.parent);
+        Assert.Empty(chara.heldLetters);
     }
 }

@@ -60,7 +60,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         readonly Op op;
         internal AsyncOperationHandle(Op op) => this.op = op;
         public event Action<AsyncOperationHandle<TObject>> Completed { add { var h = this; op.Add(value, () => value(h)); } remove => op.Remove(value); }
-        public AsyncOperationStatus Status => op.status;
         public bool IsDone => op.status != AsyncOperationStatus.None;
         public TObject Result => op.result is TObject t ? t : default;
         // Finishes the operation now (Completed handlers run before it returns).

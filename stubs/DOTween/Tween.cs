@@ -1,4 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): tweens, sequences and the manager the host loop updates.
+// Stand-in for DOTween (DG.Tweening): tweens and the manager the host loop updates.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,61 +38,36 @@ namespace DG.Tweening.Core.Easing
 namespace DG.Tweening
 {
     public enum Ease { Linear, InSine, OutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic }
-    public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, FastBeyond360 }
     public delegate void TweenCallback();
 
     public abstract class Tween
     {
         internal object target, id;
-        internal float duration, delay, position;
-        internal int loops = 1;
-        internal LoopType loopType;
+        internal float duration, position;
         internal Ease ease = Ease.OutQuad;
         internal bool independent, started, active = true;
         internal TweenCallback onUpdate, onComplete;
 
         protected Tween() => DOTween.tweens.Add(this);
 
-        // Time of all loops; an endless tween counts one loop (inside a sequence).
-        internal float Full => duration * Math.Max(loops, 1);
         internal virtual void Startup() { }
         internal abstract void Render(float eased);
 
-        // Puts the tween at time p (after its delay), capturing the start values the first time.
-        internal void Goto(float p)
-        {
-            if (!started) { started = true; Startup(); }
-            if (loops >= 0 && p > Full - 1e-4f) p = Full;
-            position = p;
-            int loop = duration > 0 ? (int)(p / duration) : 0;
-            if (loops >= 0) loop = Math.Min(loop, Math.Max(loops, 1) - 1);
-            float local = duration > 0 ? Math.Clamp((p - loop * duration) / duration, 0, 1) : 1;
-            if (loopType == LoopType.Yoyo && loop % 2 == 1) local = 1 - local;
-            Render(EaseManager.Evaluate(ease, local));
-        }
-
+        // Moves the tween on by the frame's time, capturing the start values on its first update.
         internal void Update()
         {
             if (target is UnityEngine.Object o && !o) { Kill(); return; }
-            float dt = independent ? Time.unscaledDeltaTime : Time.deltaTime;
-            if (delay > 0) { delay -= dt; if (delay > 0) return; dt = -delay; delay = 0; }
-            float p = position + dt;
-            if (loops < 0 && duration > 0) p %= 2 * duration;
-            Advance(p);
-        }
-
-        void Advance(float p)
-        {
-            Goto(p);
+            if (!started) { started = true; Startup(); }
+            position = Math.Min(position + (independent ? Time.unscaledDeltaTime : Time.deltaTime), duration);
+            if (duration - position < 1e-4f) position = duration;
+            Render(EaseManager.Evaluate(ease, duration > 0 ? position / duration : 1));
             onUpdate?.Invoke();
-            if (active && loops >= 0 && position >= Full) { Kill(); onComplete?.Invoke(); }
+            if (active && position >= duration) { Kill(); onComplete?.Invoke(); }
         }
 
-        public void Complete() { if (active) Advance(Full); }
-        public void Kill(bool complete = false)
+        public void Kill()
         {
-            if (complete) Complete();
             active = false;
             DOTween.tweens.Remove(this);
         }
@@ -141,53 +116,6 @@ namespace DG.Tweening
         }
     }
 
-    public sealed class Sequence : Tween
-    {
-        sealed class Item { public float at; public Tween tween; public TweenCallback call; public bool done; }
-        readonly List<Item> items = new List<Item>();
-        float lastStart;
-
-        internal Sequence() => ease = Ease.Linear;
-
-        Sequence Add(float at, Tween t, TweenCallback call)
-        {
-            lastStart = at;
-            if (t != null) { DOTween.tweens.Remove(t); at += t.delay; }
-            items.Add(new Item { at = at, tween = t, call = call });
-            duration = Math.Max(duration, at + (t?.Full ?? 0));
-            return this;
-        }
-        public Sequence Append(Tween t) => Add(duration, t, null);
-        public Sequence Join(Tween t) => Add(lastStart, t, null);
-        public Sequence Insert(float atPosition, Tween t) => Add(atPosition, t, null);
-        public Sequence AppendInterval(float interval) { duration += interval; return this; }
-        public Sequence AppendCallback(TweenCallback callback) => Add(duration, null, callback);
-
-        // Children later than t go back to their start (last first), then the others play up to t.
-        internal override void Render(float eased)
-        {
-            float t = eased * duration;
-            for (int i = items.Count - 1; i >= 0; i--)
-            {
-                var it = items[i];
-                if (t >= it.at - 1e-4f) continue;
-                it.done = false;
-                if (it.tween != null && it.tween.started) it.tween.Goto(0);
-            }
-            foreach (var it in items)
-            {
-                if (t < it.at - 1e-4f || (it.done && it.call != null)) continue;
-                if (it.call != null) { it.done = true; it.call(); continue; }
-                var c = it.tween;
-                c.Goto(Math.Min(t - it.at, c.Full));
-                c.onUpdate?.Invoke();
-                bool end = c.position >= c.Full;
-                if (end && !it.done) c.onComplete?.Invoke();
-                it.done = end;
-            }
-        }
-    }
-
     public static class DOTween
     {
         internal static readonly List<Tween> tweens = new List<Tween>();
@@ -211,14 +139,11 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) => Make(getter, setter, endValue, duration, null);
         public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) => Make(getter, setter, endValue, duration, null);
-        public static Sequence Sequence() => new Sequence();
 
-        // Kills every tween whose target or id is the given object; returns how many.
-        public static int Kill(object targetOrId, bool complete = false)
+        // Kills every tween whose target or id is the given object.
+        public static void Kill(object targetOrId)
         {
-            var hit = tweens.Where(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId)).ToList();
-            foreach (var t in hit) t.Kill(complete);
-            return hit.Count;
+            foreach (var t in tweens.Where(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId)).ToList()) t.Kill();
         }
     }
 
@@ -226,8 +151,6 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.independent = isIndependentUpdate; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }

@@ -24,10 +24,7 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, string> states = new Dictionary<int, string>();
         [NonSerialized] readonly Vector3[] ikPos = new Vector3[4];
-        [NonSerialized] readonly Quaternion[] ikRot = new Quaternion[4];
-        [NonSerialized] readonly float[] ikPosW = new float[4], ikRotW = new float[4];
-        [NonSerialized] Vector3 lookAt;
-        [NonSerialized] float lookAtW;
+        [NonSerialized] readonly float[] ikPosW = new float[4];
 
         // Triggers are bools that stay set (a transition would consume them; that is the host's part).
         public void SetBool(string name, bool value) => bools[name] = value;
@@ -37,7 +34,6 @@ namespace UnityEngine
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
 
         public void SetLayerWeight(int layer, float weight) => weights[layer] = weight;
-        public float GetLayerWeight(int layer) => weights.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
 
         public void Play(string stateName, int layer = -1) => states[Math.Max(layer, 0)] = stateName;
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1) => Play(stateName, layer);
@@ -48,12 +44,6 @@ namespace UnityEngine
         public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPos[(int)goal];
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => ikPosW[(int)goal] = value;
         public float GetIKPositionWeight(AvatarIKGoal goal) => ikPosW[(int)goal];
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion rotation) => ikRot[(int)goal] = rotation;
-        public Quaternion GetIKRotation(AvatarIKGoal goal) => ikRot[(int)goal];
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) => ikRotW[(int)goal] = value;
-        public float GetIKRotationWeight(AvatarIKGoal goal) => ikRotW[(int)goal];
-        public void SetLookAtPosition(Vector3 position) => lookAt = position;
-        public void SetLookAtWeight(float weight) => lookAtW = weight;
 
         // Each frame after Update the animation pass sends OnAnimatorMove and OnAnimatorIK(0) to the scripts
         // on an enabled animator's object.

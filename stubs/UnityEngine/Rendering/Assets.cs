@@ -111,13 +111,12 @@ namespace UnityEngine
     public class Mesh : Object
     {
         [NonSerialized] internal MeshFilter owner;
-        Vector3[] verts = new Vector3[0], norms = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
         Vector2[] uvs = new Vector2[0];
         int[] tris = new int[0];
         public Bounds bounds;
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
         public int vertexCount => verts.Length;
@@ -133,19 +132,11 @@ namespace UnityEngine
             foreach (var v in verts) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals()
-        {
-            norms = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                var n = Vector3.Cross(verts[tris[i + 1]] - verts[tris[i]], verts[tris[i + 2]] - verts[tris[i]]);
-                for (int k = 0; k < 3; k++) norms[tris[i + k]] += n;
-            }
-            for (int i = 0; i < norms.Length; i++) norms[i] = norms[i].normalized;
-        }
+        // Nothing draws, so there are no normals to compute.
+        public void RecalculateNormals() { }
         public void RecalculateTangents() { }
 
-        internal Mesh Copy() => new Mesh { name = name + " Instance", verts = verts, norms = norms, uvs = uvs, tris = tris, bounds = bounds };
+        internal Mesh Copy() => new Mesh { name = name + " Instance", verts = verts, uvs = uvs, tris = tris, bounds = bounds };
     }
 
     public class MeshFilter : Component
