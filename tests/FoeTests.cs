@@ -1,5 +1,6 @@
 using System.Linq;
 using LORMEZA;
+using MoreMountains.Feedbacks;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -95,7 +96,7 @@ public class FoeTests : EngineTest
         Assert.True(pot == null);
         var parts = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None).Where(r => r.name == "Part").ToArray();
         Assert.Equal(2, parts.Length);
-        Assert.All(parts, r => Assert.True(r.transform.parent == null && Vector3.Dot(r.linearVelocity, r.transform.position) > 0));
+        Assert.All(parts, r => Assert.True(r.transform.parent == null && Vector3.Dot(r.linearVelocity, r.transform.position - Vector3.up) > 0));
         Assert.True(GameObject.Find("Fx").activeSelf);
         Assert.Equal(1, Count("Coin(Clone)"));
 
@@ -421,16 +422,16 @@ public class FoeTests : EngineTest
         Assert.Equal(new[] { 1f, 2f, 0f }, spikes.Select(s => s.position.x));
         Assert.False(spikes[2].gameObject.activeSelf);
         Assert.Equal(Quaternion.identity, gun.stopper.rotation);
-        int aims = 0;
+        // The gun holds still at rest while the spikes rise, then after each of the 5 aims.
+        int holds = 0;
         for (bool held = false; Time.time < 5.35f;)
         {
             var last = gun.gun.localRotation;
             Engine.Step(1);
-            bool holds = last == gun.gun.localRotation && Quaternion.Angle(last, Quaternion.identity) > 0.5f;
-            aims += holds && !held ? 1 : 0;
-            held = holds;
+            holds += last.Equals(gun.gun.localRotation) && !held ? 1 : 0;
+            held = last.Equals(gun.gun.localRotation);
         }
-        Assert.Equal(5, aims);
+        Assert.Equal(1 + 5, holds);
         Engine.Run(0.1f);
         Assert.True(Quaternion.Angle(gun.gun.localRotation, Quaternion.identity) < 5);
     }
@@ -533,14 +534,14 @@ public class FoeTests : EngineTest
         var p = cube.transform.position;
         Assert.True(Vector3.Distance(p, new Vector3(-1, 0, 0)) == 1 && p == new Vector3(System.MathF.Round(p.x), 0, System.MathF.Round(p.z)));
 
-        var npc = Object.Instantiate(Prefabs.Npc(), p + new Vector3(0, 0, 5), Quaternion.identity).GetComponent<Chara>();
+        var npc = Object.Instantiate(Prefabs.Npc(), p + new Vector3(-5, 0, 0), Quaternion.identity).GetComponent<Chara>();
         Engine.Step(3);
         var start = cube.transform.position;
         Engine.Run(0.25f);
         Assert.Equal(2, Vector3.Distance(start, cube.transform.position), 1);
         Engine.Run(0.3f);
         Assert.Equal(5, npc.currentHP);
-        Assert.InRange(cube.transform.position.z - p.z, 3.6f, 3.9f);
+        Assert.InRange(p.x - cube.transform.position.x, 3.6f, 3.9f);
     }
 
     [Fact]
@@ -549,5 +550,228 @@ public class FoeTests : EngineTest
         var cube = Cube(Vector3.forward, Vector3.right, Vector3.back, Vector3.left);
         Engine.Run(3);
         Assert.Equal(Vector3.zero, cube.transform.position);
+    }
+
+    [Fact]
+    public void FOE1_BirdEnemy()
+    {
+        var player = Player(new Vector3(20, 0, 0));
+        Vfx();
+        int kills = 0;
+        var kill = Make<MultiEventTrigger>(m => m.onFulfilled.AddListener(() => kills++));
+        var bird = Make<ABird>(b =>
+        {
+            b.transform.SetPositionAndRotation(Vector3.up, Quaternion.Euler(0, 90, 0));
+            b.gameObject.AddComponent<Rigidbody>().useGravity = false;
+            b.gameObject.AddComponent<Animator>();
+            b.projectile = b.gameObject.AddComponent<StraightProjectile>();
+            b.gameObject.AddComponent<SphereCollider>();
+            var sight = Prefabs.Add<SphereCollider>(b.transform, "Sight");
+            (sight.radius, sight.isTrigger) = (3, true);
+            b.rend = b.gameObject.AddComponent<SkinnedMeshRenderer>();
+            b.rend.material = Mat("Feathers");
+            (b.damageMat, b.wanderTurn, b.killTriggerEvent) = (Mat("Flash"), 0, kill);
+        });
+        Make<BoxCollider>(w => (w.transform.position, w.size) = (new Vector3(3, 1, 0), new Vector3(1, 4, 10)));
+        Engine.Run(0.5f);
+        Near(new Vector3(1, 0, 0), bird.projectile.velocity);
+        Engine.Run(2);
+        Near(new Vector3(-1, 0, 0), bird.projectile.velocity);
+        player.transform.position = bird.transform.position + new Vector3(0, -1, 2);
+        Engine.Run(0.2f);
+        Assert.Equal(4, bird.projectile.velocity.magnitude, 3);
+        bird.Restrict();
+        Engine.Step(2);
+        Near(Vector3.zero, bird.projectile.velocity);
+
+        bird.TakeHit(null, DamageType.Slash, true);
+        bird.TakeHit(null, DamageType.Slash, false);
+        Assert.Same(bird.damageMat, bird.rend.sharedMaterial);
+        Engine.Run(0.35f);
+        bird.TakeHit(null, DamageType.Slash, false);
+        Assert.True(bird.GetComponent<Animator>().GetBool("die"));
+        Assert.Equal(1, kills);
+        Engine.Run(0.5f);
+        Assert.InRange(bird.transform.localScale.x, 0.4f, 0.6f);
+        Engine.Run(0.6f);
+        Assert.True(bird == null && GameObject.Find("Poof(Clone)") != null);
+    }
+
+    static Doomba MakeDoomba(System.Action<Doomba> fill = null) => Make<Doomba>(d =>
+    {
+        (d.rb = d.gameObject.AddComponent<Rigidbody>()).useGravity = false;
+        d.gameObject.AddComponent<Animator>();
+        var sight = Prefabs.Add<SphereCollider>(d.transform, "Sight");
+        (sight.radius, sight.isTrigger) = (3, true);
+        d.footCollider = d.gameObject.AddComponent<BoxCollider>();
+        d.damager = Prefabs.Child(d.transform, "Damager");
+        d.damager.SetActive(false);
+        d.feedbacks = d.gameObject.AddComponent<MMF_Player>();
+        d.rend = d.gameObject.AddComponent<SkinnedMeshRenderer>();
+        (d.rend.material, d.damageMat) = (Mat("Skin"), Mat("Flash"));
+        d.patrolBounds = Make<BoxCollider>(b => (b.isTrigger, b.size) = (true, Vector3.one * 10));
+        fill?.Invoke(d);
+    });
+
+    [Fact]
+    public void FOE2_DoombaPatrolsChasesSlams()
+    {
+        var player = Player(new Vector3(1.5f, 0, 0));
+        var doomba = MakeDoomba(d => d.canAttack = false);
+        var anim = doomba.GetComponent<Animator>();
+        Engine.Run(0.3f);
+        Assert.Equal(0.5f, anim.GetFloat("speed"));
+        doomba.setViolence(true, false);
+        Engine.Step(2);
+        Assert.Equal(1, anim.GetFloat("speed"));
+        Engine.Run(2.1f);
+        Assert.True(anim.GetBool("attack") && !doomba.rb.useGravity && !doomba.footCollider.enabled);
+        Engine.Run(0.5f);
+        doomba.GotBig(0);
+        Engine.Run(0.2f);
+        Assert.False(doomba.rb.useGravity || doomba.damager.activeSelf);
+        Engine.Run(0.2f);
+        Assert.True(doomba.rb.useGravity && doomba.damager.activeSelf);
+        doomba.OnHitSomething();
+        Engine.Step(2);
+        Assert.Equal(1, doomba.feedbacks.playCount);
+        Assert.False(doomba.damager.activeSelf);
+        Engine.Run(1.1f);
+        Assert.True(!anim.GetBool("attack") && doomba.footCollider.enabled);
+    }
+
+    [Fact]
+    public void FOE3_DoombaIsDefeated()
+    {
+        var player = Player(new Vector3(20, 0, 0));
+        Vfx();
+        int kills = 0;
+        var kill = Make<MultiEventTrigger>(m => m.onFulfilled.AddListener(() => kills++));
+        var doomba = MakeDoomba(d => (d.loot, d.killTriggerEvent) = (Loot((Prefab("Coin"), 1)), kill));
+        Engine.Step(1);
+        doomba.TakeHit(player, DamageType.Slash, false);
+        Assert.Same(doomba.damageMat, doomba.rend.sharedMaterial);
+        Engine.Run(0.35f);
+        Assert.Equal(1, doomba.GetComponent<Animator>().GetFloat("speed"));
+        Assert.NotSame(doomba.damageMat, doomba.rend.sharedMaterial);
+        doomba.TakeHit(null, DamageType.Slash, false);
+        Assert.True(doomba.GetComponent<Animator>().GetBool("die"));
+        Assert.Equal(1, kills);
+        Engine.Run(0.9f);
+        Assert.Equal(0, Count("Coin(Clone)"));
+        Engine.Run(0.2f);
+        Assert.True(doomba == null && GameObject.Find("Poof(Clone)") != null);
+        Assert.Equal(1, Count("Coin(Clone)"));
+    }
+
+    [Fact]
+    public void ADoombaIsPushedUpAndDiesWithoutLoot()
+    {
+        Vfx();
+        var doomba = MakeDoomba();
+        Engine.Step(1);
+        doomba.AddImpact(Vector3.down, 1, false);
+        Engine.Step(2);
+        Assert.Equal(2, doomba.rb.linearVelocity.y, 3);
+        doomba.TakeHit(null, DamageType.Instant, false);
+        Engine.Run(1.1f);
+        Assert.True(doomba == null);
+    }
+
+    // The host's part: a solid wall stops a body that runs into it.
+    class SolidWall : MonoBehaviour
+    {
+        void OnCollisionEnter(Collision c) => OnCollisionStay(c);
+        void OnCollisionStay(Collision c) => c.collider.attachedRigidbody.linearVelocity = Vector3.zero;
+    }
+
+    static Lanternman Boss(System.Action<Lanternman> fill = null)
+    {
+        var chara = Object.Instantiate(Prefabs.Npc(), new Vector3(0, 5, 0), Quaternion.identity).GetComponent<Chara>();
+        var boss = chara.gameObject.AddComponent<Lanternman>();
+        (boss.chara, boss.anim, boss.feedbacks) = (chara, chara.GetComponent<Animator>(), chara.gameObject.AddComponent<MMF_Player>());
+        Rigidbody Held(float x)
+        {
+            var rb = Prefabs.Add<Rigidbody>(Prefabs.Child(chara.transform, "Holder").transform, "Lantern");
+            (rb.useGravity, rb.transform.localPosition) = (false, new Vector3(x, 2, 0));
+            return rb;
+        }
+        StraightProjectile Thrown() { var p = Prefabs.Add<StraightProjectile>(null, "Thrown"); p.gameObject.SetActive(false); return p; }
+        (boss.lantern1, boss.lantern2, boss.thrownLantern1, boss.thrownLantern2) = (Held(-1.5f), Held(1.5f), Thrown(), Thrown());
+        boss.lantern1Collider = boss.lantern1.gameObject.AddComponent<SphereCollider>();
+        boss.lantern2Collider = boss.lantern2.gameObject.AddComponent<SphereCollider>();
+        boss.dashCollider = Prefabs.Add<BoxCollider>(chara.transform, "Dash");
+        boss.dashCollider.gameObject.SetActive(false);
+        (boss.slamSfx = chara.gameObject.AddComponent<AudioSource>()).clip = new AudioClip();
+        (boss.idleMultiplier, boss.startIdleTime, boss.timeBetweenLanterns) = (new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1)), 0.5f, 2);
+        (boss.fallingLanternPrefab, boss.fallingEnemy, boss.fallingEnemyChance, boss.fallingLanternCount) = (Prefab("Falling Lantern"), Prefab("Falling Enemy"), 0, 3);
+        (boss.fallingLanternSpawnMin, boss.fallingLanternSpawnMax) = (new Vector3(-8, 6, -8), new Vector3(-5, 6, -5));
+        boss.gate1 = Prefabs.Child(null, "Gate").transform;
+        boss.gate1Enemies = new[] { Prefabs.Child(null, "Gate Enemy") };
+        boss.gate1Enemies[0].SetActive(false);
+        fill?.Invoke(boss);
+        return boss;
+    }
+
+    [Fact]
+    public void FOE7_LanternmanBossFight()
+    {
+        Player(new Vector3(20, 0, 0));
+        Make<SolidWall>(w => (w.gameObject.AddComponent<BoxCollider>().size, w.transform.position) = (new Vector3(1, 9, 9), new Vector3(4, 1, 0)));
+        var boss = Boss();
+        Engine.Run(1.05f);
+        Assert.Equal(1, boss.transform.position.y, 3);
+        Assert.True(boss.anim.GetBool("sideGroundSlam"));
+        Assert.True(Vector3.Dot(boss.lantern1.linearVelocity, boss.lantern1.position - boss.transform.position) > 0);
+        boss.AnimEvent("slamLanterns");
+        Assert.True(boss.feedbacks.playCount == 1 && GameManager.instance.shaker.playCount == 1 && boss.slamSfx.isPlaying);
+        Engine.Run(1);
+        var fallen = Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.name == "Falling Lantern(Clone)").ToArray();
+        Assert.Equal(3, fallen.Length);
+        Assert.All(fallen, t => Assert.True(t.position.y == 6 && t.position.x >= -8 && t.position.x <= -5 && t.position.z >= -8 && t.position.z <= -5));
+
+        string attacks = "";
+        for (bool dashing = false, throwing = false; Time.time < 14;)
+        {
+            Engine.Step(1);
+            if (!dashing && boss.chara.movement != Vector3.zero) attacks += "D";
+            if (!throwing && boss.thrownLantern1.gameObject.activeSelf) attacks += "T";
+            (dashing, throwing) = (boss.chara.movement != Vector3.zero, boss.thrownLantern1.gameObject.activeSelf);
+        }
+        Assert.True(attacks.Length >= 3 && !attacks.Contains("DD") && !attacks.Contains("TT"), attacks);
+    }
+
+    [Fact]
+    public void ARestrictedBossSkipsItsAttacks()
+    {
+        Player(new Vector3(20, 0, 0));
+        var boss = Boss();
+        boss.chara.Restrict();
+        Engine.Run(6);
+        Assert.False(boss.anim.GetBool("throw") || boss.dashCollider.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void FOE8_LanternmanGateAndDefeat()
+    {
+        Player(new Vector3(20, 0, 0));
+        int defeats = 0;
+        var boss = Boss(b => (b.fallingEnemyChance, b.timeBetweenLanterns, b.fallingLanternCount) = (1, 0.5f, 1));
+        boss.onDefeat.AddListener(() => defeats++);
+        var enemy = boss.gate1Enemies[0];
+        Engine.Run(0.6f);
+        boss.chara.onHit.Invoke();
+        Assert.True(boss.gate1.position.y == 0 && !enemy.activeSelf);
+        Assert.Equal(1, Count("Falling Enemy(Clone)"));
+        boss.chara.TakeHit(null, DamageType.Slash, false);
+        Engine.Run(0.25f);
+        Assert.True(boss.gate1.position.y == -2.9f && enemy.activeSelf);
+        for (int i = 0; i < 4; i++) boss.chara.TakeHit(null, DamageType.Slash, false);
+        Engine.Step(1);
+        boss.chara.TakeHit(null, DamageType.Slash, false);
+        Assert.Equal(1, boss.chara.currentHP);
+        Assert.True(enemy == null && Count("Falling Enemy(Clone)") == 0);
+        Engine.Run(1);
+        Assert.Equal(1, defeats);
     }
 }
