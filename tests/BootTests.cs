@@ -100,8 +100,9 @@ public class BootTests : EngineTest
             s.cameraAngle = 40;
             s.cameraDistance = 12;
             s.cameraBoundaries = bounds;
-            s.onEnterScene = new UnityEngine.Events.UnityEvent();
             s.onEnterScene.AddListener(() => entered++);
+            s.specialActions = new[] { new SpecialAction { name = "wave", actionEvent = new UnityEngine.Events.UnityEvent() } };
+            s.specialActions[0].actionEvent.AddListener(() => entered += 10);
         });
         gm.mainPostProcess.profile.TryGet(out UnityEngine.Rendering.Universal.DepthOfField dof);
         Assert.True(dof.active);
@@ -118,6 +119,9 @@ public class BootTests : EngineTest
         Assert.True(gm.dialogueRunner.VariableStorage.TryGetValue("$x", out bool x) && x);
         scene.RemoveFromParty(p);
         Assert.Empty(gm.inParty);
+        gm.dialogueRunner.yarnProject = Yarn.Unity.YarnProject.FromText("title: T\n---\n<<specialAction wave>>\n===");
+        gm.dialogueRunner.StartDialogue("T");
+        Assert.Equal(11, entered);
     }
 
     [Fact]
