@@ -15,7 +15,7 @@ public class LettersAToHTests : LetterTest
 {
 
     // A prefab: T on an inactive root, filled as the inspector would, kept as an asset.
-    static T Prefab<T>(Action<T> fill = null) where T : Component
+    static new T Prefab<T>(Action<T> fill = null) where T : Component
     {
         var go = new GameObject(typeof(T).Name);
         go.SetActive(false);

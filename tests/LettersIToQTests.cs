@@ -11,35 +11,6 @@ using Object = UnityEngine.Object;
 // Letters I to Q, each used from a player's name through its quick action.
 public class LettersIToQTests : LetterTest
 {
-
-
-    // A letter prefab: T on a root (unit scale when out), filled as the inspector would.
-    static T Prefab<T>(Action<T> fill) where T : Letter
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        var letter = go.AddComponent<T>();
-        typeof(T).GetField("lerpScale").SetValue(letter, Vector3.one);
-        fill(letter);
-        Engine.MakeAsset(go);
-        return letter;
-    }
-
-    static T Box<T>(T col, float size, bool trigger = true) where T : Collider
-    {
-        col.isTrigger = trigger;
-        if (col is BoxCollider b) b.size = Vector3.one * size;
-        return col;
-    }
-
-    // A static body of the given size at pos, with T on it.
-    static T Body<T>(Vector3 pos, float size = 0.3f, bool trigger = false) where T : Component => Make<T>(c =>
-    {
-        c.transform.position = pos;
-        Box(c as Collider ?? c.gameObject.AddComponent<BoxCollider>(), size, trigger);
-    });
-
-
     [Fact]
     public void CHARI_SwordCombo()
     {

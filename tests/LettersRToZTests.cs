@@ -11,37 +11,16 @@ using Object = UnityEngine.Object;
 // Letters R to Z, each used from a player's name through its quick action.
 public class LettersRToZTests : LetterTest
 {
-
     static Chara Npc(Vector3 pos) => Object.Instantiate(Prefabs.Npc(), pos, Quaternion.identity).GetComponent<Chara>();
     static Transform Child(Component c, string name) => Prefabs.Child(c.transform, name).transform;
     static Func<int> Counter(UnityEvent e) { int n = 0; e.AddListener(() => n++); return () => n; }
 
-    // A letter prefab held 1 ahead at chest height (unit scale when out), filled as the inspector would.
-    static T Prefab<T>(Action<T> fill) where T : Letter
+    // A letter prefab held 1 ahead at chest height.
+    static new T Prefab<T>(Action<T> fill) where T : Letter => LetterTest.Prefab<T>(l =>
     {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        var letter = go.AddComponent<T>();
-        typeof(T).GetField("lerpScale").SetValue(letter, Vector3.one);
-        typeof(T).GetField("lerpPos").SetValue(letter, new Vector3(0, 1, 0.8f));
-        typeof(T).GetField("lerpToTime").SetValue(letter, 0.2f);
-        fill(letter);
-        Engine.MakeAsset(go);
-        return letter;
-    }
-
-    static T Box<T>(T col, float size, bool trigger = true, bool on = true) where T : Collider
-    {
-        (col.isTrigger, col.enabled) = (trigger, on);
-        if (col is BoxCollider b) b.size = Vector3.one * size;
-        return col;
-    }
-
-    // A static body of the given size at pos, with T on it.
-    static T Body<T>(Vector3 pos, float size = 0.3f, bool trigger = false) where T : Component => Make<T>(c =>
-    {
-        c.transform.position = pos;
-        Box(c as Collider ?? c.gameObject.AddComponent<BoxCollider>(), size, trigger);
+        typeof(T).GetField("lerpPos").SetValue(l, new Vector3(0, 1, 0.8f));
+        typeof(T).GetField("lerpToTime").SetValue(l, 0.2f);
+        fill(l);
     });
 
     // A pot that breaks on any hit; its collider (C) sits on a child when onChild.

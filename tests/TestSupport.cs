@@ -47,6 +47,32 @@ public abstract class LetterTest : EngineTest
     }
     protected static Chara Player(string name, params Letter[] letters) => Player(name, Prefabs.Player(letters));
 
+    // A letter prefab: T on a root (unit scale when out), filled as the inspector would.
+    protected static T Prefab<T>(Action<T> fill) where T : Letter
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var letter = go.AddComponent<T>();
+        typeof(T).GetField("lerpScale").SetValue(letter, Vector3.one);
+        fill(letter);
+        Engine.MakeAsset(go);
+        return letter;
+    }
+
+    protected static T Box<T>(T col, float size, bool trigger = true, bool on = true) where T : Collider
+    {
+        (col.isTrigger, col.enabled) = (trigger, on);
+        if (col is BoxCollider b) b.size = Vector3.one * size;
+        return col;
+    }
+
+    // A static body of the given size at pos, with T on it.
+    protected static T Body<T>(Vector3 pos, float size = 0.3f, bool trigger = false) where T : Component => Make<T>(c =>
+    {
+        c.transform.position = pos;
+        Box(c as Collider ?? c.gameObject.AddComponent<BoxCollider>(), size, trigger);
+    });
+
     protected static void Press(int n) => InputAction.Press("Gameplay/QuickAction" + n);
     protected static void Release(int n) => InputAction.Release("Gameplay/QuickAction" + n);
 
