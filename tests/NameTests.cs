@@ -93,9 +93,15 @@ public class NameTests : EngineTest
         InputAction.Press("Gameplay/Interact");   // reviewing: ignored
         Assert.Equal(3, selects);
         InputAction.Release("Gameplay/Interact");
+        Keyboard.Type('z');   // reviewing: ignored
+        Engine.Step();
+        Assert.Equal(' ', c.letterSelects[2].letter);
         c.CancelReview();
         Engine.Step(2);
         Assert.True(c.finishInstructions.activeSelf);
+        InputAction.SetValue("Gameplay/Movement", Vector2.down);
+        Engine.Step();
+        Assert.Equal('A', c.letterSelects[2].letter);
         InputAction.Press("Gameplay/Interact");
         Assert.Equal(4, selects);
     }

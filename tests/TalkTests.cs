@@ -134,12 +134,13 @@ public class TalkTests : EngineTest
     [Fact]
     public void TALK2_LineTags()
     {
-        Speech("BOB: Hey! #yell #money #unbound #anim:wave #close #voice:hey\nBOB: hmm #thoughtCloud #interrupt #anim:none #voice:zzz\nAMY: ok");
+        Speech("BOB: Hey! #yell #money #unbound #anim:wave #close #voice:hey\nBOB: hmm #thoughtCloud #interrupt #anim:none #voice:zzz\nBOB: mm #interrupt\n<<seen>>\nBOB: ok");
         var hey = new AudioClip { name = "hey" };
         var voice = Prefabs.Asset<VoiceSet>("Voice");
         Prefabs.Set(voice, "clips", new GenericDictionary<string, AudioClip> { { "hey", hey } });
         var bob = Npc("BOB", -9.5f, voice);
-        var amy = Npc("AMY");
+        (bool, bool) seen = default; // at <<seen>>: the talk emote ended with `speaking`, the name label is back
+        gm.dialogueRunner.AddCommandHandler("seen", () => seen = (Is(bob, "Idle"), bob.nameText.gameObject.activeSelf));
         gm.ui.moneyUI.alpha = 0;
         Begin();
         Engine.Run(1);
@@ -157,9 +158,11 @@ public class TalkTests : EngineTest
         Engine.Step(15);
         Assert.Equal(bubble.thinkBg, bubble.background.sprite);
         Assert.True(Is(bob, "Idle"));
-        Engine.Run(1);
-        Assert.Equal("ok", line.text); // the thought ended itself
-        Assert.True(Is(amy, "talk"));
+        Engine.Run(2);
+        Assert.Equal("ok", line.text); // the thought and "mm" ended themselves and were dismissed
+        Assert.Equal((true, true), seen);
+        Assert.Equal(3, gm.confirmSound.playedClips.Count);
+        Assert.True(Is(bob, "talk"));
         Assert.Equal(new[] { hey }, bubble.aud.playedClips); // zzz has no clip
     }
 

@@ -67,6 +67,7 @@ namespace LORMEZA
 
         void GetKeyInput(char letter)
         {
+            if (reviewing) return;
             char c = char.ToUpper(letter);
             if (c >= 'A' && c <= 'Z' && activeLetter < letterSelects.Count)
             {

@@ -63,7 +63,13 @@ namespace LORMEZA
                 return;
             }
             
-            ChooseBubble(dialogueLine).RunLine(dialogueLine, onDialogueLineFinished);
+            var bubble = ChooseBubble(dialogueLine);
+            // A main-bubble line is dismissed however it ends: by the player or on its own.
+            if (bubble == mainBubble)
+            {
+                currentLine = dialogueLine;
+            }
+            bubble.RunLine(dialogueLine, onDialogueLineFinished);
         }
 
         public void RemoveOutstanding(SpeechBubbleUI bubble)
