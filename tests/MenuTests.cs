@@ -59,25 +59,34 @@ public class MenuTests : EngineTest
         return player;
     }
 
-    // An emptied saves folder (and settings), then games saved by the GameManager itself (Play).
+    // An emptied saves folder, then games saved by the GameManager itself (Play) in a town with a default door.
     static GameManager Saved(params string[] names)
     {
         if (Directory.Exists(Saves)) Directory.Delete(Saves, true);
-        File.Delete(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"));
-        var gm = Game();
+        var data = Prefabs.Asset<SharedData>("SharedData");
+        data.playerCharacter = Prefabs.Player();
+        data.characters["amy"] = Prefabs.Asset<CharacterProfile>("AMY");
+        var gm = Game(data);
         Engine.RegisterScene("mainMenu", Prefabs.MainMenuScene);
-        Engine.RegisterScene("town", () => { });
+        Engine.RegisterScene("town", () => Make<Door>(d =>
+        {
+            (d.defaultDoor, d.doorTransform) = (true, d.transform);
+            d.transform.position = new Vector3(3, 0, 0);
+            d.doorFollowZone = Prefabs.Add<DoorFollowZone>(d.transform, "Zone");
+            d.doorFollowZone.gameObject.SetActive(false);
+        }));
         for (int i = 0; i < names.Length; i++)
             if (names[i] != null) Play(gm, i, names[i]);
         return gm;
     }
 
-    // A new game as name: 2 s of play, then into town, which writes game_i.json.
+    // A new game as name with AMY in the party: 2 s of play, then into town, which writes game_i.json.
     static void Play(GameManager gm, int i, string name)
     {
         gm.ResetData();
         GameManager.saveLocation = Path.Combine(Saves, $"game_{i}.json");
         gm.SetPlayerName(name);
+        gm.inParty.AddRange(gm.sharedData.characters.Values);
         Engine.Run(2);
         GameManager.StartSceneTransition("town", "");
         Engine.Step(2);
@@ -136,6 +145,11 @@ public class MenuTests : EngineTest
         Engine.Step();
         Assert.Equal(("town", "ANNA", true), (SceneManager.GetActiveScene().name, gm.playerName, gm.ui.hud.gameObject.activeSelf));
         Assert.Equal(Path.Combine(Saves, "game_0.json"), GameManager.saveLocation);
+        var door = Object.FindFirstObjectByType<Door>();
+        Assert.True(gm.playerInst != null);   // the player spawned in town, not the one the load destroyed
+        Assert.Equal(door.transform.position, gm.playerInst.transform.position);
+        Assert.Equal(new[] { "AMY" }, gm.inParty.Select(p => p.name));
+        Assert.True(door.doorFollowZone.gameObject.activeSelf);
     }
 
     [Fact]
@@ -157,6 +171,12 @@ public class MenuTests : EngineTest
         PlayerPrefs.SetFloat("camShake", .5f);
         PlayerPrefs.SetInt("forceGlyphs", 1);
         PlayerPrefs.SetInt("glyphOption", 0);
+        Engine.Step(3);   // the GameManager's Start loads the pause menu's page
+        var pause = gm.ui.settings;
+        Assert.Equal((.1f, true), (pause.musicSlider.value, pause.forceGlyphs.isOn));
+        InputIconsManagerSO.SwitchDevice(new Gamepad());
+        Engine.Run(0.6f);
+        Assert.Equal(Vector3.zero, gm.ui.buttonMap.actionBtn.transform.position);   // the forced glyphs hold the HUD
         gm.ui.buttonMap.UpdateKeyboardState(false);
         Engine.Run(0.6f);
         var settings = Title().settingsScreen;
@@ -177,6 +197,9 @@ public class MenuTests : EngineTest
         settings.forceGlyphs.isOn = false;
         settings.ForceGlyphsChange();
         Assert.False(settings.glyphOption.gameObject.activeSelf);
+        pause.sfxSlider.value = .5f;
+        pause.SetSFXVolume();
+        Assert.Equal(.5f, PlayerPrefs.GetFloat("SfxVolume"));
     }
 
     [Fact]
@@ -238,14 +261,15 @@ public class MenuTests : EngineTest
     {
         var gm = Game();
         var menus = gm.ui.menus;
-        Engine.RegisterScene("mainMenu", () => { });
+        Engine.RegisterScene("mainMenu", Prefabs.MainMenuScene);
         Engine.Step();
         gm.ui.OpenMenus();
         Engine.Run(0.5f);
         Assert.Equal(0, Time.timeScale);
         Click(menus.rect, "Quit");
-        Engine.Step();
+        Engine.Step(2);
         Assert.Equal((1f, "mainMenu"), (Time.timeScale, SceneManager.GetActiveScene().name));
+        Assert.False(menus.IsOpen() || gm.GetBlock());
         gm.ui.Wishlist();
         Assert.Equal(Store, Application.openedURLs.Single());
     }

@@ -12,6 +12,7 @@ public abstract class EngineTest
     protected EngineTest()
     {
         Engine.Reset();
+        System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"));
         LORMEZA.GameManager.saveLocation = null;
         LORMEZA.GameManager.chosenCharacterOptions = null;
     }

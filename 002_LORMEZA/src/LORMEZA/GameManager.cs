@@ -79,6 +79,17 @@ namespace LORMEZA
             DontDestroyOnLoad(gameObject);
         }
 
+        /// <summary>
+        /// The pause menu's settings page is initialised two frames late, like the title's, after
+        /// the other objects have had their own Start.
+        /// </summary>
+        private IEnumerator Start()
+        {
+            yield return null;
+            yield return null;
+            ui.settings.Init();
+        }
+
         private void Update()
         {
             playTime += Time.unscaledDeltaTime;
@@ -105,16 +116,31 @@ namespace LORMEZA
             else
                 yield return SceneManager.LoadSceneAsync(sceneName);
 
-            Door door = FindObjectsByType<Door>(FindObjectsSortMode.None)
-                .FirstOrDefault(d => doorName == "" ? d.defaultDoor : d.doorName == doorName);
-            if (door != null)
-                playerInst = door.SpawnPlayerAtDoor(sharedData.playerCharacter).GetComponent<Chara>();
+            SpawnPlayer(doorName);
 
             var vars = dialogueRunner.VariableStorage;
             vars.SetValue("$lastScene", sceneName);
             vars.SetValue("$lastDoor", doorName);
             Save();
             transitioning = false;
+        }
+
+        private void SpawnPlayer(string doorName)
+        {
+            Door door = FindObjectsByType<Door>(FindObjectsSortMode.None)
+                .FirstOrDefault(d => doorName == "" ? d.defaultDoor : d.doorName == doorName);
+            if (door != null)
+                playerInst = door.SpawnPlayerAtDoor(sharedData.playerCharacter).GetComponent<Chara>();
+        }
+
+        /// <summary>
+        /// The scene a restored save loads (MainMenu.ContinueFile) gets the player at the saved door.
+        /// </summary>
+        private void SpawnAfterContinue(Scene scene, LoadSceneMode mode)
+        {
+            SceneManager.sceneLoaded -= SpawnAfterContinue;
+            dialogueRunner.VariableStorage.TryGetValue("$lastDoor", out string door);
+            SpawnPlayer(door ?? "");
         }
 
         public void RegisterScene(SpecialSceneStuff scene)
@@ -155,6 +181,9 @@ namespace LORMEZA
             checkpointScene = null;
             currentScene = null;
             dialogueRunner.VariableStorage.Clear();
+            if (ui.menus.IsOpen())
+                ui.menus.Close(true);
+            SetBlock(false);
         }
 
         private void Save()
@@ -202,6 +231,7 @@ namespace LORMEZA
                 biosUnlocked = data.biosUnlocked
             };
             inParty = data.partyMembers.Select(k => sharedData.characters[k]).ToList();
+            SceneManager.sceneLoaded += SpawnAfterContinue;
         }
 
         #endregion
