@@ -114,7 +114,9 @@ public class MenuTests : EngineTest
         Assert.Equal(1, menu.settingsScreen.musicSlider.value);
 
         Play(gm, 0, "ANNA");
+        File.WriteAllText(Path.Combine(Saves, "game_5.json"), "{\"strings\":[]}");
         menu = Title();
+        Assert.Equal(new[] { "ANNA" }, gm.otherNames);
         Assert.True(menu.continueBtn.gameObject.activeSelf);
         Assert.Equal(menu.continueBtn.gameObject, Selected);
         Click(menu.firstScreen, "Quit");
@@ -126,6 +128,7 @@ public class MenuTests : EngineTest
     {
         var gm = Saved("ANNA", "BOB");
         File.WriteAllText(Path.Combine(Saves, "game_7.json"), "{}");
+        File.WriteAllText(Path.Combine(Saves, "game_8.json"), "{\"strings\":[");
         var menu = Title();
         Assert.Equal(new[] { "ANNA", "BOB" }, gm.otherNames.OrderBy(n => n));
         Click(menu.firstScreen, "Continue");
@@ -575,6 +578,8 @@ public class MenuTests : EngineTest
         InputAction.Press("Gameplay/Menu");
         Engine.Run(0.5f);
         Assert.Equal((1f, true, true, false), (Time.timeScale, menus.IsOpen(), gm.doingSpecialAction, menus.rect.gameObject.activeSelf));
+        InputAction.Release("Gameplay/Menu");
+        InputAction.Press("Gameplay/Menu");
         Engine.Run(6.8f);
         Assert.Equal(0, finished);
         Engine.Run(0.2f);
@@ -582,7 +587,7 @@ public class MenuTests : EngineTest
         claw.Return();
         Engine.Run(5.5f);
         Assert.Null(claw.menu.parent);
-        Assert.Equal((false, true, false), (menus.IsOpen(), gm.GetBlock(), menus.gameObject.activeSelf));
+        Assert.Equal((false, true, false, 1), (menus.IsOpen(), gm.GetBlock(), menus.gameObject.activeSelf, finished));
     }
 
     [Fact]

@@ -115,7 +115,7 @@ public class Bio : SubMenu
             activeBtns[i].selectable.navigation = new Navigation()
             {
                 selectOnLeft = col == 0 ? null : activeBtns[i - 1].selectable,
-                selectOnRight = row > 4 || i > activeBtns.Length - 2 ? null : activeBtns[i+1].selectable,
+                selectOnRight = col == 4 || i > activeBtns.Length - 2 ? null : activeBtns[i+1].selectable,
                 selectOnUp = row == 0 ?  backBtn : activeBtns[i-5].selectable,
                 selectOnDown = (i > activeBtns.Length - 6) ?  null : activeBtns[i+5].selectable,
                  mode = Navigation.Mode.Explicit

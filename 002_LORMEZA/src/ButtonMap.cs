@@ -15,7 +15,7 @@ public class ButtonMapElement {
 }
 public class ButtonMap : MonoBehaviour {
 	/// <summary>
-	/// Every ButtonMap adds itself here in Start.
+	/// Every ButtonMap adds itself here in Start and leaves at destroy.
 	/// </summary>
 	public static List<ButtonMap> maps = new List<ButtonMap>();
 	public TextMeshProUGUI actionBtn;
@@ -61,6 +61,7 @@ public class ButtonMap : MonoBehaviour {
     }
 
     void OnDestroy() {
+		maps.Remove(this);
 		InputIconsManagerSO.onControlsChanged -= CheckKeyboardSwitch;
 	}
 

@@ -8,7 +8,7 @@ namespace LORMEZA
 {
     /// <summary>
     /// A Selectable that scales its icon and glow when selected and fires onPress on both click and
-    /// submit.
+    /// submit while it is active and interactable.
     /// </summary>
     public class IconButton : Selectable, IPointerClickHandler, ISubmitHandler
     {
@@ -21,12 +21,12 @@ namespace LORMEZA
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            onPress.Invoke();
+            if (isActiveAndEnabled && IsInteractable()) onPress.Invoke();
         }
 
         public void OnSubmit(BaseEventData eventData)
         {
-            onPress.Invoke();
+            if (isActiveAndEnabled && IsInteractable()) onPress.Invoke();
         }
 
         public override void OnSelect(BaseEventData eventData)

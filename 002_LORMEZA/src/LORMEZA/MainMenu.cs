@@ -100,17 +100,19 @@ namespace LORMEZA
             GameManager.instance.otherNames = new List<string>();
             foreach (string f in files)
             {
-                // Files that parse to null or have no strings list are left out, so saves and
-                // filenames stay index-aligned.
-                DataStorage data = JsonUtility.FromJson<DataStorage>(File.ReadAllText(f));
+                // Files that don't parse, parse to null or have no strings list are left out, so
+                // saves and filenames stay index-aligned.
+                DataStorage data = null;
+                try { data = JsonUtility.FromJson<DataStorage>(File.ReadAllText(f)); }
+                catch (System.ArgumentException) { }
                 if (data != null && data.strings != null)
                 {
                     saves.Add(data);
                     filenames.Add(f);
                     var sv = data.strings.FirstOrDefault(x => x.key == "$playerName");
-                    // FirstOrDefault on a struct-like entry gives a default with an empty value
-                    // when the key is missing, and that is not added.
-                    if (sv.val != "") GameManager.instance.otherNames.Add(sv.val);
+                    // FirstOrDefault on the struct entry gives a default with a null value when the
+                    // key is missing; neither that nor an empty name is added.
+                    if (!string.IsNullOrEmpty(sv.val)) GameManager.instance.otherNames.Add(sv.val);
                 }
 
             }

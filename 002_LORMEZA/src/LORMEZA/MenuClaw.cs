@@ -71,6 +71,12 @@ namespace LORMEZA
 			sceneStuff.menuClaw = this;
 		}
 
+		void OnDestroy()
+		{
+			playerActions.Gameplay.Menu.started -= Grab;
+			playerActions.Gameplay.Disable();
+		}
+
 		private void LateUpdate()
 		{
 			if(grabbed == false)
@@ -94,7 +100,8 @@ namespace LORMEZA
 
 		public void Grab(InputAction.CallbackContext ctx)
 		{
-			if(MeetsConditions())
+			// A press while the grab already runs is ignored, like the player's own Menu press.
+			if(MeetsConditions() && !GameManager.instance.doingSpecialAction)
 			{
 				StartCoroutine(GrabCoroutine());
 			}

@@ -31,8 +31,11 @@ namespace UnityEngine
         }
         public static void FromJsonOverwrite(string json, object obj)
         {
-            using var doc = JsonDocument.Parse(json);
-            ReadObject(doc.RootElement, obj);
+            // Like Unity, text that is not JSON throws an ArgumentException.
+            JsonDocument doc;
+            try { doc = JsonDocument.Parse(json); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+            using (doc) ReadObject(doc.RootElement, obj);
         }
 
         // Like Unity, a type without a parameterless constructor is made without running one.
