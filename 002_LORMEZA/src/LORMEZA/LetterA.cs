@@ -154,7 +154,7 @@ namespace LORMEZA
             if (!other.isTrigger && canBounce)
             {
                 var closestPoint = other.ClosestPoint(transform.position);
-                if (Vector3.Distance(closestPoint, transform.position) < Vector3.Distance(closestClosest, transform.position))
+                if (closestClosest == Vector3.zero || Vector3.Distance(closestPoint, transform.position) < Vector3.Distance(closestClosest, transform.position))
                 {
                     closestClosest = closestPoint;
                 }

@@ -97,7 +97,7 @@ namespace LORMEZA
 
                 }
 
-                if (nameText == null) { Destroy(gameObject); yield break; }
+                if (nameText == null) { Destroy(clone.gameObject); Destroy(gameObject); yield break; }
 
                 nameText.chara.SetBlock(this, false);
                 // The clone was blocked in MakeClone; both are released together.

@@ -78,6 +78,7 @@ namespace LORMEZA
 
             time = 0f;
             var lastSpeed = 0f;
+            playedFeedBacks = false;
             damageCollider.enabled = true;
             while (time < fallTime)
             {
@@ -86,8 +87,7 @@ namespace LORMEZA
                 if (!playedFeedBacks)
                 {
                     // A drop of more than 5 in speed between frames counts as hitting something.
-                    // Feedback and onImpact fire once per letter, since playedFeedBacks is never
-                    // reset.
+                    // Feedback and onImpact fire once per drop.
                     if (lastSpeed - rb.linearVelocity.magnitude > 5)
                     {
                         playedFeedBacks = true;

@@ -52,6 +52,7 @@ namespace LORMEZA
                 anim.SetTrigger("Bury");
                 activated = false;
                 boxCollider.enabled = true;
+                boxCollider.isTrigger = true;
                 time = 0;
                 // Ends either when OnTriggerEnter sets activated or after maxTime seconds; the
                 // letter springs up in both cases, and only the timeout plays noHitAud.

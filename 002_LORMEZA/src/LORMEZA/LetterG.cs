@@ -50,6 +50,7 @@ namespace LORMEZA
             Vector3 dir = nameText.chara.transform.forward;
             Vector3 startingPos = transform.position;
             canTrap = true;
+            alreadyHeld = false;
             // Travels straight along the character's facing until moveDistance is covered or a
             // target is trapped.
             while (distance < moveDistance && !heldObject)
