@@ -105,9 +105,8 @@ namespace LORMEZA
             }
             for (float time = 0; time < falloffTime; time += Time.deltaTime)
             {
-                // The width shrinks linearly. With falloffTime 0.1 and maxLineWidth 0.1 it starts
-                // at 0.01, so the peak equals maxLineWidth only when falloffTime is 1.
-                float width = maxLineWidth * (falloffTime - time);
+                // The width shrinks linearly from maxLineWidth to 0 over falloffTime.
+                float width = maxLineWidth * (1 - time / falloffTime);
                 lr.startWidth = width;
                 lr.endWidth = width;
                 yield return new WaitForEndOfFrame();

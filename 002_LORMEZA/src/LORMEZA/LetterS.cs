@@ -152,6 +152,7 @@ namespace LORMEZA
         void UpdateLinePreview(Vector3 startPos, Vector3 forward, Vector3 right)
         {
             lineRenderer.positionCount = points; // Number of points in the line
+            lineRenderer.material.mainTextureOffset += lineShiftSpeed * Time.deltaTime * Vector2.right;
             for (int i = 0; i < points; i++)
             {
                 // Points are spread evenly from 0 to maxLineDistance. points must be at least 2,
@@ -159,7 +160,6 @@ namespace LORMEZA
                 float distance = ((float)i / (points - 1)) * maxLineDistance; // Calculate the distance for each point
                 float sinOffset = Mathf.Sin(distance / wavelength) * amplitude; // Calculate the sinusoidal offset
                 Vector3 position = startPos + forward * distance + right * sinOffset; // Calculate the position
-                lineRenderer.material.mainTextureOffset += lineShiftSpeed * Time.deltaTime * Vector2.right;
                 lineRenderer.SetPosition(i, position); // Set the position of the point
             }
         }

@@ -146,9 +146,9 @@ namespace LORMEZA
             }
             
             springActive = false;
-            // IK is cleared again for every Z, so releasing any Z clears the hands, not only the
-            // first.
-            nameText.chara.ClearIK(true);
+            // Only the Z that drove the hands clears IK, so the others leaving keep the grip.
+            if ( groupIndex == 0 )
+                nameText.chara.ClearIK(true);
 
             //lerp back
             time = 0;
