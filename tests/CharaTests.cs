@@ -380,15 +380,23 @@ public class CharaTests : EngineTest
         Object.DestroyImmediate(prefab.GetComponent<Rigidbody>());
         prefab.gameObject.AddComponent<CharacterController>();
         prefab.gameObject.AddComponent<NavMeshAgent>();
-        prefab.gameObject.AddComponent<AI>();
+        var ai = prefab.gameObject.AddComponent<AI>();
+        ai.minTimeBetweenAttacks = ai.maxTimeBetweenAttacks = 3;
         var npc = Object.Instantiate(prefab, new Vector3(5, 0, 0), Quaternion.identity).GetComponent<Chara>();
         npc.charaName = "C";
+        // No target: its R letter is still used.
+        var lone = Object.Instantiate(prefab).GetComponent<Chara>();
+        (lone.charaName, lone.GetComponent<AI>().spotPlayerAtStart) = ("R", false);
+        lone.nameText.letterPrefabs['R' - 'A'] = lone.nameText.letterPrefabs['C' - 'A'];
         Engine.Step(2);
-        var c = npc.nameText.letters[0];
+        var (c, r) = (npc.nameText.letters[0], lone.nameText.letters[0]);
         Assert.Equal(player.transform.position, npc.GetComponent<NavMeshAgent>().destination);
 
-        Engine.Run(8);
+        Engine.Run(3.5f);
+        Assert.True(npc.GetComponent<NavMeshAgent>().isStopped);
+        Engine.Run(4.5f);
         Assert.True(c == null && npc.nameText.letters[0] != null);
+        Assert.True(r == null && lone.nameText.letters[0] != null);
         float x = npc.transform.position.x;
         npc.AddImpact(Vector3.right, 6, false);
         Engine.Step(1);

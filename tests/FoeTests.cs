@@ -333,6 +333,11 @@ public class FoeTests : EngineTest
         Engine.Run(0.25f);
         Assert.Equal(0, ghost.transform.position.y, 3);
         player.transform.position = new Vector3(10, 0, 0);
+        Engine.Run(1);
+        player.transform.position = Vector3.zero; // back while it still rises
+        Engine.Run(3);
+        Assert.Equal(0, ghost.transform.position.y, 3);
+        player.transform.position = new Vector3(10, 0, 0);
         Engine.Run(3.1f);
         Assert.Equal(1, ghost.transform.position.y, 3);
     }

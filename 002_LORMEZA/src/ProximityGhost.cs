@@ -32,12 +32,14 @@ public class ProximityGhost : MonoBehaviour
     }
 
     private void Hide() {
-        // Hides quickly and rises slowly, per hideTime and showTime.
+        // Hides quickly and rises slowly, per hideTime and showTime; the move under way is dropped.
+        DOTween.Kill(transform);
         transform.DOMoveY(baseHeight, hideTime);
         showing = false;
     }
 
     private void Appear() {
+        DOTween.Kill(transform);
         transform.DOMoveY(baseHeight + showHeight, showTime);
         showing = true;
     }

@@ -15,9 +15,8 @@ public class ThrownLantern : MonoBehaviour
         if (!other.isTrigger)
         {
             var closest = other.ClosestPoint(transform.position);
-            // Vector3.zero doubles as "no contact yet", so the first comparison is against the
-            // distance to the world origin.
-            if (Vector3.Distance(closest, transform.position) < Vector3.Distance(closestClosest, transform.position))
+            // Vector3.zero means "no contact yet", so the first contact is always kept.
+            if (closestClosest == Vector3.zero || Vector3.Distance(closest, transform.position) < Vector3.Distance(closestClosest, transform.position))
                 closestClosest = closest;
         }
     }

@@ -87,12 +87,12 @@ namespace LORMEZA
         IEnumerator HandleLetter(int letterPos)
         {
             LetterType? type = chara.GetLetter(letterPos);
-            // An R walks toward the target and needs target set, so with spotPlayerAtStart off
-            // this branch reads a null target.
+            // An R walks toward the target when there is one (none with spotPlayerAtStart off).
             if (type == LetterType.R)
             {
                 // Kill player on r's
-                agent.SetDestination(target.transform.position);
+                if (target)
+                    agent.SetDestination(target.transform.position);
                 // Trigger walk animation
                 anim.SetFloat("speed", agent.velocity.magnitude);
 
@@ -108,6 +108,8 @@ namespace LORMEZA
                 anim.SetFloat("speed", 0.0f);
 
                 chara.TryLetter(letterPos);
+
+                yield return new WaitForSeconds(3.0f);
             }
 
             // Both branches end here so an idle stop never stays in force into the next cycle.

@@ -220,7 +220,7 @@ namespace LORMEZA
         {
             // Only the first qualifying object becomes target; later contacts are ignored while
             // one is set.
-            if (canAttack && target == null)
+            if (canAttack && !dead && target == null)
             {
                 if (ob.GetComponent<PlayerController>())
                 {
@@ -279,6 +279,10 @@ namespace LORMEZA
                 anim.animatePhysics = false;
 
                 StopCoroutine(currentAction);
+                // Undo what an interrupted attack left on.
+                damager.SetActive(false);
+                rb.useGravity = true;
+                footCollider.enabled = true;
 
                 anim.SetTrigger("die");
 

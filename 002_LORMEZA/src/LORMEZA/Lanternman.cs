@@ -138,6 +138,11 @@ namespace LORMEZA
                     else
                     {
                         attack = Random.Range(0, numChoices);
+                        // Step past the previous attack so the other two are equally likely.
+                        if (oldAttack != -1 && attack >= oldAttack)
+                        {
+                            attack++;
+                        }
                     }
 
                     // Bumping a repeat by one keeps the result within 0 to 2, since the draw then

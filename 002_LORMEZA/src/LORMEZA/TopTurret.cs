@@ -107,7 +107,7 @@ namespace LORMEZA
             if (!other.isTrigger && other.GetType() != typeof(MeshCollider) && !other.GetComponent<Chara>())
             {
                 Vector3 closestPoint = other.ClosestPoint(transform.position);
-                if (Vector3.Distance(closestPoint, transform.position) <
+                if (closestClosest == Vector3.zero || Vector3.Distance(closestPoint, transform.position) <
                     Vector3.Distance(closestClosest, transform.position))
                 {
                     closestClosest = closestPoint;

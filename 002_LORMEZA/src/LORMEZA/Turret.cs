@@ -13,10 +13,10 @@ namespace LORMEZA
 
         bool blocked = false;
 
-        void Start()
+        void OnEnable()
         {
             // Shoot is called by name every timeBetweenShots seconds after startDelay; renaming
-            // Shoot silently stops firing. Changing the interval after Start has no effect.
+            // Shoot silently stops firing. Changing the interval takes effect on the next enable.
             InvokeRepeating("Shoot", startDelay, timeBetweenShots);
         }
 
