@@ -67,34 +67,40 @@ public class LettersIToQTests : LetterTest
     [Fact]
     public void CHARJ_GrapplingHook()
     {
-        var chara = Player("J", Prefab<LetterJ>(j =>
+        var chara = Player("JJ", Prefab<LetterJ>(j =>
         {
-            (j.lerpPos, j.lerpRot) = (new Vector3(0, 1, 1), new Vector3(90, 0, 0));
+            (j.lerpPos, j.lerpRot, j.extenderSpace) = (new Vector3(0, 1, 1), new Vector3(90, 0, 0), 2);
             j.extender = Prefabs.Child(j.transform, "Extender").transform;
             j.extendedPostion = Prefabs.Child(j.transform, "Extended").transform;
             j.extendedPostion.localPosition = Vector3.up * 2;
             j.extendedScale = new Vector3(1, 4, 1);
             j.hook = Prefabs.Add<Hook>(j.extender, "Hook");
             j.colliders = new Collider[] { Box(j.hook.gameObject.AddComponent<BoxCollider>(), 1) };
-            j.colliders[0].enabled = false;
         }));
         var j = (LetterJ)chara.nameText.letters[0];
         var target = Body<Hookable>(new Vector3(0, 1, 3), 0.5f);
         target.rb = target.gameObject.AddComponent<Rigidbody>();
         target.rb.useGravity = false;
+        // Beyond the leader's hook: only the extender's hook (2 further out) reaches it.
+        var far = Body<Hookable>(new Vector3(0, 1, 5.5f), 0.5f);
+        far.rb = far.gameObject.AddComponent<Rigidbody>();
+        far.rb.useGravity = false;
         Press(1);
+        Press(2);
         Engine.Run(0.6f);
         Assert.Equal(j.extendedScale, j.extender.localScale);
         Release(1);
         Engine.Step(1);
         Assert.Same(j.hook.transform, target.transform.parent);
         Assert.Same(target.transform, target.root);
+        Assert.Same(((LetterJ)chara.nameText.letters[1]).hook.transform, far.transform.parent);
         Assert.True(target.rb.isKinematic && !target.rb.useGravity);
 
         Engine.Run(0.5f);
         Assert.True(target.transform.localPosition.magnitude < 1e-3 && target.transform.position.z < 2);
         Engine.Run(0.6f);
         Assert.True(target.transform.parent == null && !target.rb.isKinematic && target.rb.useGravity);
+        Assert.True(far.transform.parent == null && !far.rb.isKinematic && far.rb.useGravity);
         Engine.Run(0.6f);
         AssertBack(chara, j, 0);
     }

@@ -227,6 +227,18 @@ namespace LORMEZA
                 yield return null;
             }
 
+            // Lets go of what this copy caught, as the leader does at the reel-in point.
+            if (hooked != null)
+            {
+                DOTween.Kill(hooked.root);
+                hooked.root.SetParent(null, true);
+                if (hooked.rb != null)
+                {
+                    hooked.rb.isKinematic = false;
+                    hooked.rb.useGravity = true;
+                }
+            }
+
             float time = 0;
             var startPos = transform.position;
             var startRot = transform.rotation;
