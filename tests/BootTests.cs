@@ -236,6 +236,7 @@ public class BootTests : EngineTest
         music.LoadMusic(b, true);
         Engine.Run(0.5f);
         float p = music.swapProgress;
+        Assert.Equal(p, music.source1.volume); // fades in as the other fades out
         music.LoadMusic(c);
         Assert.Equal((1 - p, false), (music.swapProgress, music.usingSource2));
         Engine.Run(2);

@@ -103,9 +103,9 @@ public class LevelTests : EngineTest
         var gm = Game();
         var a = Profile("A");
         int fired = 0;
-        OneTimeEvent Event() => Make<OneTimeEvent>(o =>
+        OneTimeEvent Event(string v = "met") => Make<OneTimeEvent>(o =>
         {
-            o.switchVariable = "met";
+            o.switchVariable = v;
             o.inPartyRequirements = new[] { a };
             o.possibleEvent.AddListener(() => fired++);
         });
@@ -125,6 +125,11 @@ public class LevelTests : EngineTest
         Engine.Step();
         later.TryEvent();
         Assert.Equal(1, fired);
+        var (u1, u2) = (Event(""), Event("")); // unnamed: neither blocks the other
+        Engine.Step();
+        u1.TryEvent();
+        u2.TryEvent();
+        Assert.Equal(3, fired);
     }
 
     [Fact]
@@ -228,12 +233,14 @@ public class LevelTests : EngineTest
         {
             Make<Door>(d => d.defaultDoor = true);
             Make<Door>(d => d.doorName = "c1").transform.position = new Vector3(1, 0, 7);
-            Make<Checkpoint>(c => (c.switchVariable, c.doorName, c.party) = ("cp", "c1", new[] { a, b }));
+            Make<Checkpoint>(c => (c.switchVariable, c.doorName, c.party, c.resetParty) = ("cp", "c1", new[] { a, b }, true));
+            Make<Checkpoint>(c => (c.switchVariable, c.doorName, c.party) = ("cp2", "c1", new CharacterProfile[0]));
         });
         var gm = Game(data);
         GameManager.StartSceneTransition("cave", "");
         Engine.Step(3);
         gm.SetBool("cp", true);
+        gm.SetBool("cp2", true); // no resetParty: the party stays
         Assert.Equal(new[] { a, b }, gm.inParty);
         gm.inParty.Clear();
         GameManager.StartSceneTransition("cave", "");
@@ -490,6 +497,7 @@ public class LevelTests : EngineTest
             Spawn(Prefabs.Npc(a), Vector3.right * 5);
         });
         Engine.RegisterScene("home", () => Make<Door>(d => { d.defaultDoor = true; d.doorTransform = d.transform; }));
+        Engine.RegisterScene("hall", () => Make<Door>(d => (d.defaultDoor, d.doorFollowZone) = (true, Prefabs.Add<DoorFollowZone>(d.transform, "Zone"))));
         var gm = Game(data);
         gm.inParty.Add(a);
         GameManager.StartSceneTransition("town", "west");
@@ -512,6 +520,9 @@ public class LevelTests : EngineTest
         Engine.Step(5);
         Assert.Equal("home", SceneManager.GetActiveScene().name);
         Assert.Equal(0, Angle(Object.FindFirstObjectByType<Door>().doorTransform));
+        GameManager.StartSceneTransition("hall", ""); // a zone but nothing to swing
+        Engine.Step(3);
+        Assert.True(gm.playerInst != null && !gm.transitioning);
     }
 
     [Fact]
@@ -560,6 +571,13 @@ public class LevelTests : EngineTest
         var lid = chest.lid;
         Spawn(Prefabs.Player(), Vector3.back * .8f);
         Engine.Step(3);
+        gm.playerData.inventorySize = 0; // refused: the chest closes and stays
+        InputAction.Press("Gameplay/Interact");
+        InputAction.Release("Gameplay/Interact");
+        Engine.Run(3);
+        Assert.True(chest != null && chest.enabled && !Var("$chest1") && after == 0 && !gm.GetBlock());
+        Assert.Equal(0, Angle(lid), 1);
+        (gm.playerData.inventorySize, view.said) = (1, new List<string>());
         InputAction.Press("Gameplay/Interact");
         InputAction.Release("Gameplay/Interact");
         Assert.True(gm.dialogueRunner.VariableStorage.TryGetValue("$newItem", out string got) && got == "a Sword");

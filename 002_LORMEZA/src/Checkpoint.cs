@@ -14,8 +14,9 @@ public class Checkpoint : PersistentSwitch
         // on first reach.
         if (!sceneLoad)
         {
-            // The party is replaced; resetParty is not read here.
-            GameManager.instance.inParty = party.ToList();
+            // The party is replaced only when resetParty is set.
+            if (resetParty)
+                GameManager.instance.inParty = party.ToList();
             GameManager.Checkpoint(doorName);
         }
     }

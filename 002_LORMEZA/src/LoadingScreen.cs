@@ -55,6 +55,7 @@ public class LoadingScreen : MonoBehaviour
 
         // Already true once the loop exits; loading only starts after the download has completed.
         yield return new WaitUntil(()=>isDone);
+        Addressables.Release(download);
         Addressables.LoadSceneAsync(mainMenuScene);
     }
 

@@ -141,10 +141,9 @@ public class MusicPlayer : MonoBehaviour
         // actually lerp between the audio sources' volumes
         for (float time = trueTransitionTime * swapProgress; time < trueTransitionTime; time += Time.deltaTime)
         {
-            // Only the old source's volume is ramped here. The new source's volume is not touched
-            // until the loop ends.
             swapProgress = time / trueTransitionTime;
             oldSource.volume = 1f - swapProgress;
+            newSource.volume = swapProgress;
             yield return null;
         }
 

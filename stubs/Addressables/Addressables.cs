@@ -62,5 +62,7 @@ namespace UnityEngine.AddressableAssets
             Op.pending.Add(op);
             return new AsyncOperationHandle(op);
         }
+
+        public static void Release(AsyncOperationHandle handle) => handle.Release();
     }
 }

@@ -34,6 +34,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal void Add(Delegate key, Action call) { if (status != AsyncOperationStatus.None) Engine.Guard(call); else calls.Add((key, call)); }
         internal void Remove(Delegate key) => calls.RemoveAll(c => c.key == key);
         internal void Finish() { if (pending.Remove(this)) finish(); }
+        // Released: dropped from the pending list with its handlers, so it never finishes or calls back.
+        internal void Release() { pending.Remove(this); calls.Clear(); }
         internal void Complete(object r, bool ok)
         {
             result = r;
@@ -50,6 +52,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public event Action<AsyncOperationHandle> Completed { add { var h = this; op.Add(value, () => value(h)); } remove => op.Remove(value); }
         public bool IsDone => op.status != AsyncOperationStatus.None;
         public DownloadStatus GetDownloadStatus() => new DownloadStatus { Percent = IsDone ? 1 : Mathf.Clamp01(Addressables.downloadProgress) };
+        internal void Release() => op.Release();
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;
         void IEnumerator.Reset() { }

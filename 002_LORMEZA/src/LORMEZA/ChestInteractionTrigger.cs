@@ -125,6 +125,7 @@ namespace LORMEZA
 
 
 
+			Quaternion startRot = lid.localRotation;
 			Quaternion endRot = (Quaternion.Euler(Vector3.right * 90f) * lid.localRotation).normalized;
 			// Declared here so the lid-closing loop below can reuse it.
 			float t = 0f;
@@ -158,16 +159,17 @@ namespace LORMEZA
 			visualEffect.gameObject.SetActive(false);
 
 
+			bool gotItems = true;
 			if(money == true)
 			{
 				GameManager.instance.money += moneyAmount;
 			}
 			else
 			{
-				bool gotItems = GameManager.instance.GetItem(item);
+				gotItems = GameManager.instance.GetItem(item);
 
-				// When the item is refused, the lid lerps back from open to identity over about
-				// half a second (t falls by 2 per second from 1).
+				// When the item is refused, the lid lerps back from open to where it started over
+				// about half a second (t falls by 2 per second from 1).
 				if(!gotItems)
 				{
 					t = 1f;
@@ -175,7 +177,7 @@ namespace LORMEZA
 					{
 						t -= Time.deltaTime * 2f;
 
-						lid.localRotation = Quaternion.Lerp(Quaternion.identity, endRot, t);
+						lid.localRotation = Quaternion.Lerp(startRot, endRot, t);
 
 						yield return null;
 					}
@@ -188,7 +190,8 @@ namespace LORMEZA
 
 
 			GameManager.instance.SetBlock(false);
-			enabled = false;
+			// A refused item leaves the chest closed, unrecorded and interactable, to be opened again.
+			enabled = !gotItems;
 
 			if(itemInst != null)
 			{
@@ -206,16 +209,20 @@ namespace LORMEZA
 				Destroy(itemInst);
 			}
 
-            GameManager.instance.SetBool(persistentSwitch.TrueVarName(), true);
+			if(gotItems)
+				GameManager.instance.SetBool(persistentSwitch.TrueVarName(), true);
 
 			GameManager.instance.ui.hud.DOFade(1f, 0.5f);
 
 
-			afterOpen.Invoke();
-			// Destroy takes effect at the end of the frame, so the lines below still run.
-			Destroy(this);
+			if(gotItems)
+			{
+				afterOpen.Invoke();
+				// Destroy takes effect at the end of the frame, so the lines below still run.
+				Destroy(this);
 
-			GameManager.instance.ui.interactPrompt.Hide();
+				GameManager.instance.ui.interactPrompt.Hide();
+			}
 
 
 			// Puts the depth-of-field focal length back to what it was before the cutscene.

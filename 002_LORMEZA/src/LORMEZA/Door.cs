@@ -116,6 +116,10 @@ namespace LORMEZA
             }
             
 			
+            // A door with neither an animator nor a transform has nothing to swing.
+            if (!doorTransform)
+                return;
+
             // This turns 90° about Y relative to the current rotation. The sign is flipped for a
             // left hinge and again for reverse. For example, a right hinge opens at +90°, and a
             // left hinge opens at −90°.

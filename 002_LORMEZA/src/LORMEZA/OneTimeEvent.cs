@@ -6,7 +6,7 @@ namespace LORMEZA
 {
     /// <summary>
     /// Event fires only while the switch variable is unset, then sets it so the event does not
-    /// repeat.
+    /// repeat. An event with no switch variable sets nothing.
     /// </summary>
     public class OneTimeEvent : PersistentSwitch
     {
@@ -17,6 +17,10 @@ namespace LORMEZA
 
         public override void SetToSwitched(bool sceneLoad) {
             canDoEvent = false;
+        }
+
+        public override void SetToUnswitched(bool sceneLoad) {
+            canDoEvent = true;
         }
 
         public void TryEvent() {
@@ -34,7 +38,7 @@ namespace LORMEZA
 
             if (canDoEvent) {
                 possibleEvent.Invoke();
-                if (TrueVarName() != "") {
+                if (switchVariable != "") {
                     GameManager.instance.SetBool(TrueVarName(), true);
                 }
             }
