@@ -119,19 +119,25 @@ public class LookTests : EngineTest
     [Fact]
     public void LOOK2_RequiredAndForbiddenParts()
     {
-        var b = Part("B", Hair);
+        var b = Part("B", Mouth);
         var r = Part("R", Hair, true, Mats("r", 2));
         r.requiredOtherMeshes = new[] { b };
+        var m = Part("M", Mouth);
         var h = Part("H", Eyes);
-        h.disallowedOtherMeshes = new[] { b };
-        var c = Body(Options(Mats("skin", 1), new[] { r }, new[] { Part("E", Eyes), h, Part("H2", Eyes) }));
+        h.disallowedOtherMeshes = new[] { b, m };   // also empties the Mouth type
+        var h2 = Part("H2", Eyes);
+        h2.disallowedOtherMeshes = new[] { b };
+        var c = Body(Options(Mats("skin", 1), new[] { r }, new[] { Part("E", Eyes), h, h2 }, new[] { m }));
         int Bs() => c.renderers.Count(x => x.name == "B(Clone)");
         c.ChooseFirstOption();
         Assert.Equal(1, Bs());
         Assert.Null(Worn(c, "B").sharedMaterial);
         c.ChooseOption(Eyes, h);
         Assert.Equal(0, Bs());
-        c.ChooseOption(Eyes, c.options.options[Eyes][2]);
+        Assert.Equal(2, c.GetChosenOptions().meshOptions.Count);
+        c.ChooseOption(Eyes, h2);
+        Assert.Equal(0, Bs());
+        c.ChooseOption(Eyes, c.options.options[Eyes][0]);
         Assert.Equal(1, Bs());
     }
 
@@ -153,12 +159,16 @@ public class LookTests : EngineTest
     {
         var hair = Part("Long", Hair, false, Mats("long", 1));
         hair.hatDefault = Part("Short", Hair, false, Mats("short", 1));
+        var neck = Part("Neck", Hair);
+        neck.skin = true;
+        hair.requiredOtherMeshes = new[] { Part("Band", Hair, false, Mats("band", 1)), neck };
         var hat = Part("Hat", Eyes, false);
         hat.unskinnedBoneOption = (CharaBoneOption)1;
         hat.cutHair = true;
         hat.cutoffPoint = hat.cutoffNormal = Vector3.forward;
         Body(Options(Mats("skin", 1), new[] { hat })).ChooseFirstOption();   // no hair: nothing to cut
-        var c = Body(Options(Mats("skin", 1), new[] { hair }, new[] { hat, Part("Bare", Eyes, false) }));
+        var skins = Mats("skin", 1);
+        var c = Body(Options(skins, new[] { hair }, new[] { hat, Part("Bare", Eyes, false) }));
         c.ChooseFirstOption();
         var m = Worn(c, "Short").material;
         // The hat bone is .5 above the head: +.5 on z in the parts' -90° X space.
@@ -166,6 +176,8 @@ public class LookTests : EngineTest
         Assert.True(Vector3.forward == (Vector3)m.GetVector("_PlaneNormal"));
         c.ChooseOption(Eyes, c.options.options[Eyes][1]);
         m = Worn(c, "Long").material;
+        Assert.Equal("band0", Worn(c, "Band").sharedMaterial.name);   // respawned once, not piled up
+        Assert.Same(skins[0], Worn(c, "Neck").sharedMaterial);
         Assert.True(Vector3.up * 100 == (Vector3)m.GetVector("_PlanePosition"));
         Assert.True(Vector3.up == (Vector3)m.GetVector("_PlaneNormal"));
     }

@@ -42,6 +42,7 @@ public class CharaThumbnailGenerator : MonoBehaviour
         snap.Apply();
 
         var bytes = snap.EncodeToPNG();
+        Destroy(snap);
         // The folder must already exist under the data path. Each character name gives one file.
         File.WriteAllBytes($"{Application.dataPath}\\{folder}\\thumb_{charaName}.png", bytes);
         RenderTexture.active = currentActiveRT;

@@ -73,7 +73,6 @@ namespace CharacterCreator
                 else
                     meshObject = null;
                 
-                bool useHatReplacement = false;
                 // UNSKINNED MESH
                 if (option.unskinnedMesh != null)
                 {
@@ -84,7 +83,6 @@ namespace CharacterCreator
                     // too.
                     if (option.hatDefault != null && chara.hairCutter != null && chara.hairCutter.unskinnedMeshObject != null) {
                         mr = option.hatDefault.unskinnedMesh;
-                        useHatReplacement = true;
                     }
                     else
                     {
@@ -120,7 +118,7 @@ namespace CharacterCreator
                     CharacterMeshOptionType type = option.requiredOtherMeshes[i].optionType;
 
                     int choseMat = 0;
-                    if (chara.chosenOptions.ContainsKey(type) && option.requiredOtherMeshes[i].materialOptions.Length > chara.chosenOptions[type].chosenMat)
+                    if (chara.chosenOptions.ContainsKey(type) && chara.chosenOptions[type] != null && option.requiredOtherMeshes[i].materialOptions.Length > chara.chosenOptions[type].chosenMat)
                         choseMat = chara.chosenOptions[type].chosenMat;
 
                     // Constructing the dependent recurses, so required parts of required parts are
@@ -128,18 +126,19 @@ namespace CharacterCreator
                     ChosenOption chosenOption = new ChosenOption(chara, option.requiredOtherMeshes[i]);
                     dependentObjects.Add(chosenOption);
                     if (chosenOption.meshOption.materialOptions.Length > 0)
-                        chosenOption.ChooseMat(choseMat, useHatReplacement);
+                        chosenOption.ChooseMat(choseMat, chosenOption.meshOption.hatDefault != null && chara.hairCutter != null && chara.hairCutter.unskinnedMeshObject != null);
                 }
             }
 
-            public void Remove(CreatedCharacter chara)
+            public void Remove(CreatedCharacter chara, CharacterMeshOption replacement = null)
             {
                 // Parts this option had pushed out are rebuilt before its own objects go, so
-                // removal undoes the exclusion.
+                // removal undoes the exclusion, except for parts its replacement excludes too.
                 foreach (CharacterMeshOption disallowedOption in meshOption.disallowedOtherMeshes)
-                    chara.ReturnMissing(disallowedOption);
+                    if (replacement == null || !replacement.disallowedOtherMeshes.Contains(disallowedOption))
+                        chara.ReturnMissing(disallowedOption);
                 for (int i = 0; i < dependentObjects.Count; i++)
-                    dependentObjects[i].Remove(chara);
+                    dependentObjects[i].Remove(chara, replacement);
                 if (meshObject != null) {
                     chara.renderers.Remove(meshObject);
                     GameObject.Destroy(meshObject.gameObject);
@@ -263,7 +262,7 @@ namespace CharacterCreator
                     ChosenOption restoredDepOption = new ChosenOption(chara, option);
                     CharacterMeshOptionType optionType = option.optionType;
                     int choseMat = 0;
-                    if (chara.chosenOptions.ContainsKey(optionType) && option.materialOptions.Length > chara.chosenOptions[optionType].chosenMat)
+                    if (chara.chosenOptions.ContainsKey(optionType) && chara.chosenOptions[optionType] != null && option.materialOptions.Length > chara.chosenOptions[optionType].chosenMat)
                         choseMat = chara.chosenOptions[optionType].chosenMat;
                     dependentObjects.Add(restoredDepOption);
                     if (restoredDepOption.meshOption.materialOptions.Length > 0)
@@ -300,8 +299,8 @@ namespace CharacterCreator
 
         /// <summary>
         /// Symbolic groups are saved as their first entry with the material of the real part of
-        /// that type; other groups save the chosen option and its material. FindOptionByType
-        /// returns null when no such part is spawned.
+        /// that type; other groups save the chosen option and its material. A type with no
+        /// spawned part, such as one emptied by exclusion, is not saved.
         /// </summary>
         public SerializeableChosenOptions GetChosenOptions()
         {
@@ -310,10 +309,14 @@ namespace CharacterCreator
                 int mat;
                 CharacterMeshOption option;
                 if (optionGroup.Value[0].symbolic) {
+                    if (FindOptionByType(optionGroup.Key) == null)
+                        continue;
                     mat = FindOptionByType(optionGroup.Key).chosenMat;
                     option = options.options[optionGroup.Key][0];
                 }
                 else {
+                    if (chosenOptions[optionGroup.Key] == null)
+                        continue;
                     mat = chosenOptions[optionGroup.Key].chosenMat;
                     option = chosenOptions[optionGroup.Key].meshOption;
                 }
@@ -424,7 +427,7 @@ namespace CharacterCreator
                             oldMatIndex = mats.First().i;
                     }
                 }
-                chosenOptions[optionType].Remove(this);
+                chosenOptions[optionType].Remove(this, option);
             }
 
             ChosenOption newOption = new ChosenOption(this, option);
@@ -526,12 +529,11 @@ namespace CharacterCreator
             if (hairOption != null && hairOption.unskinnedMeshObject != null) {
                 int oldMat = hairOption.chosenMat;
                 ChosenOption realHairOption = new ChosenOption(this, chosenOptions[CharacterMeshOptionType.Hair].meshOption);
+                realHairOption.ApplySkin(skin);
                 bool useHatReplacement = realHairOption.meshOption.hatDefault != null && hairCutter != null && hairCutter.unskinnedMeshObject != null;
                 if (realHairOption.meshOption.materialOptions.Length > 0)
                     realHairOption.ChooseMat(oldMat, useHatReplacement);
-                if (renderers.Contains(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject))
-                    renderers.Remove(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject);
-                GameObject.Destroy(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject.gameObject);
+                hairOption.Remove(this, hairOption.meshOption);
                 chosenOptions[CharacterMeshOptionType.Hair] = realHairOption;
                 hairOption = realHairOption;
 
