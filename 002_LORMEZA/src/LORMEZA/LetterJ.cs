@@ -56,6 +56,8 @@ namespace LORMEZA
             else
             {
                 nameText.chara.heldLetters.Add(this);
+                returning = false;
+                extensionCount = 0;
             }
 
             float time = 0;
@@ -148,6 +150,7 @@ namespace LORMEZA
                     hooked.rb.isKinematic = false;
                     hooked.rb.useGravity = true;
                 }
+                hooked = null;
             }
 
             time = 0;
@@ -167,7 +170,7 @@ namespace LORMEZA
         }
 
         /// <summary>
-        /// Catches at most one Hookable per letter, reparents it to the hook, and tweens it over
+        /// Catches at most one Hookable per use, reparents it to the hook, and tweens it over
         /// 0.3 s so that its hook point lands on the hook.
         /// </summary>
         void TryHook()
@@ -237,6 +240,7 @@ namespace LORMEZA
                     hooked.rb.isKinematic = false;
                     hooked.rb.useGravity = true;
                 }
+                hooked = null;
             }
 
             float time = 0;

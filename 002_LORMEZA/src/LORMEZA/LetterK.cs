@@ -31,6 +31,8 @@ namespace LORMEZA
         {
             chara = nameText.chara;
             damager.source = nameText.chara.gameObject;
+            damageCollider.enabled = true;
+            hitSomething = false;
             float time = 0;
             var startPos = transform.position;
             Vector3 localStartPos = nameText.transform.InverseTransformPoint(startPos);

@@ -41,6 +41,8 @@ namespace LORMEZA
         /// </summary>
         public override IEnumerator DoActionAsync(NameText nameText, int pos)
         {
+            groupSize = 1;
+            groupIndex = 0;
             if (nameText.chara.heldLetters.Count > 0)
             {
                 if (nameText.chara.heldLetters[0] is LetterM)

@@ -29,6 +29,7 @@ namespace LORMEZA
         public override IEnumerator DoActionAsync(NameText nameText, int pos)
         {
             float time = 0;
+            letterBelow = null;
             Vector3 startPos = transform.position;
             Vector3 localStartPos = nameText.transform.InverseTransformPoint(startPos);
             Vector3 endPos = nameText.chara.transform.TransformPoint(lerpPos);
@@ -146,12 +147,17 @@ namespace LORMEZA
                 }
                 rb.AddForce(vel - rb.linearVelocity,ForceMode.VelocityChange);
             }
-            // Unlinks the letter above only if it still points to this one. That letter then falls
-            // back to tracking the character.
+            // Unlinks the letters above and below only if they still point to this one. The letter
+            // above then falls back to tracking the character.
             if(letterAbove != null && letterAbove.letterBelow == this)
             {
                 letterAbove.letterBelow = null;
             }
+            if(letterBelow != null && letterBelow.letterAbove == this)
+            {
+                letterBelow.letterAbove = null;
+            }
+            letterAbove = null;
             deployed = false;
         }
     }
