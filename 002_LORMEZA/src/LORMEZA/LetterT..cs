@@ -63,6 +63,9 @@ namespace LORMEZA
             else
             {
                 nameText.chara.heldLetters.Add(this);
+                returning = false;
+                attackStarted = false;
+                extensionCount = 0;
                 chara = nameText.chara;
                 damager.source = nameText.chara.gameObject;
                 // This is cleared after the spin. If it is left set, the character keeps blocking

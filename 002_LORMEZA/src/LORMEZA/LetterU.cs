@@ -94,8 +94,8 @@ namespace LORMEZA
                 charaAnim.SetBool("handsInFront", false);
                 magnetActive = false;
                 time = 0;
-                // The line list is not cleared here. FixedUpdate stops using it while magnetActive
-                // is false.
+                // The lines are destroyed and all three lists cleared, so a later use starts
+                // without stale entries.
                 foreach (var line in lines)
                 {
                     if (line != null)
@@ -104,6 +104,9 @@ namespace LORMEZA
                         Destroy(line.gameObject);
                     }
                 }
+                objectsInRange.Clear();
+                lines.Clear();
+                aud.Clear();
 
                 while (time < lerpToTime)
                 {
