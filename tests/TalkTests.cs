@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Febucci.UI;
 using Febucci.UI.Core;
@@ -189,6 +190,7 @@ public class TalkTests : EngineTest
     {
         Speech("-> a\n-> b <<if $no>>\n-> c\n    BOB: chose c");
         Npc("BOB");
+        Object.Instantiate(Prefabs.Player()).GetComponent<Chara>().nameText = null; // a player without a name label
         Begin();
         Engine.Run(0.5f);
         var options = bubble.textBox.GetComponentsInChildren<TextMeshProUGUI>().Where(o => o.name.StartsWith("Option")).ToArray();
@@ -218,7 +220,8 @@ public class TalkTests : EngineTest
     [Fact]
     public void TALK5_TimedSideBubbles()
     {
-        Speech("AMY: psst #sim:2\nBOB: hi\nAMY: wait #sim:9\nBOB: bye #clearSim");
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma decimal separator
+        Speech("AMY: psst #sim:1.5\nBOB: hi\nAMY: wait #sim:9\nBOB: bye #clearSim");
         Npc("AMY", -3);
         Npc("BOB", 3);
         Engine.Step();
@@ -325,6 +328,11 @@ public class TalkTests : EngineTest
         Assert.Equal(30, highlight.rectTransform.anchoredPosition.y);
         b.ChangeSelectedOption(5);
         Assert.Equal(-30, highlight.rectTransform.anchoredPosition.y);
+
+        b.shakeSwitches.Add(0);
+        b.SetContent("Hello"); // longer than the text the shake first copied
+        Engine.Run(0.2f);
+        Assert.True(Vector3.Distance(b.text.textInfo.meshInfo[0].vertices[16], b.text.textInfo.characterInfo[4].bottomLeft) < 5);
     }
 
     // SLIPS 1.11: past the box corner the side edge gives the distance, so the box stays beyond the tail's end.
@@ -361,7 +369,8 @@ public class TalkTests : EngineTest
             s.optionText = Asset(Prefabs.Add<TextMeshPro>(null, "Option"));
             s.selectBg = Asset(Prefabs.Add<SpriteRenderer>(null, "Select"));
         });
-        b.SetContent("i");
+        b.shakeSwitches.Add(0);
+        b.SetContent("i"); // after the shake copied the empty text
         Assert.Equal(2.5f, b.bubble.size.x); // a tiny text keeps the minimum width
         Assert.True(b.transform.position.y > speaker.position.y + 2.2f);
         b.StartCoroutine(b.PositionName(name.transform));
@@ -369,6 +378,7 @@ public class TalkTests : EngineTest
         var corner = name.transform.position;
         Engine.Step(5);
         Assert.True(Vector3.Distance(corner, name.transform.position) < 0.001f); // SLIPS 1.14: it stays on the corner
+        Assert.True(Vector3.Distance(b.text.textInfo.meshInfo[0].vertices[0], b.text.textInfo.characterInfo[0].bottomLeft) < 0.5f); // shaken in place
         Assert.Equal(10, name.sortingOrder);
 
         b.SetOptions(new[] { "a", "b", "c" });

@@ -30,6 +30,7 @@ public class SpeechBubble : MonoBehaviour
 
     private bool nameInPlace;
     private Transform nameText;
+    private TMP_MeshInfo[] cachedMeshInfo;
     private void OnEnable()
     {
         StartCoroutine(DoShake());
@@ -62,6 +63,7 @@ public class SpeechBubble : MonoBehaviour
 
         //Adjust the bubble size to match the text
         text.ForceMeshUpdate();
+        cachedMeshInfo = text.textInfo.CopyMeshInfoVertexData();
         // Width never drops below 2.5 (text 1.0 wide with padding 0.25 gives 1.5, shown as 2.5). A
         // name adds 0.2 of height.
         size = new Vector2(Mathf.Clamp(text.textBounds.size.x + padding * 2, 2.5f, 100), text.textBounds.size.y + padding * 2 + (nameText ? 0.2f : 0));
@@ -183,9 +185,9 @@ public class SpeechBubble : MonoBehaviour
             vertexAnim[i].speed = UnityEngine.Random.Range(1f, 3f);
         }
 
-        // Vertices are copied once here. Each pass starts from these copies, so the random offsets
-        // never add up.
-        var cachedMeshInfo = textInfo.CopyMeshInfoVertexData();
+        // Vertices are copied here and again by SetContent. Each pass starts from these copies, so
+        // the random offsets never add up.
+        cachedMeshInfo = textInfo.CopyMeshInfoVertexData();
 
         while (true)
         {

@@ -39,6 +39,7 @@ namespace LORMEZA
         RectTransform textRect;
         private TextMeshProUGUI[] optionsText;
         private Image selectBgInst;
+        private TMP_MeshInfo[] cachedMeshInfo;
         public RectTransform speechNameTextPref, speechNameText;
 
         void OnEnable()
@@ -310,9 +311,8 @@ namespace LORMEZA
                 vertexAnim[i].angleRange = UnityEngine.Random.Range(10f, 25f);
                 vertexAnim[i].speed = UnityEngine.Random.Range(1f, 3f);
             }
-            // Vertices are cached once, so text changed after this keeps its old positions in the
-            // shake.
-            TMP_MeshInfo[] cachedMeshInfo = textInfo.CopyMeshInfoVertexData();
+            // Vertices are cached here and again whenever RunLine or SetContent sets new text.
+            cachedMeshInfo = textInfo.CopyMeshInfoVertexData();
             while (true)
             {
                 int characterCount = textInfo.characterCount;
@@ -394,6 +394,7 @@ namespace LORMEZA
             text.gameObject.SetActive(true);
             text.SetText(dialogueLine.Text.Text);
             text.ForceMeshUpdate();
+            cachedMeshInfo = text.textInfo.CopyMeshInfoVertexData();
             textBox.GetComponent<RectTransform>().sizeDelta =
                 new Vector2(Mathf.Clamp(text.bounds.size.x + padding * 2, minWidth, Mathf.Infinity), text.bounds.size.y + padding * 2 + (nameText ? nameSpace : 0));
             textBox.ForceUpdateRectTransforms();
@@ -409,6 +410,7 @@ namespace LORMEZA
             text.gameObject.SetActive(true);
             text.SetText(newText);
             text.ForceMeshUpdate();
+            cachedMeshInfo = text.textInfo.CopyMeshInfoVertexData();
             textBox.GetComponent<RectTransform>().sizeDelta =
                 new Vector2(Mathf.Clamp(text.bounds.size.x + padding * 2, minWidth, Mathf.Infinity), text.bounds.size.y + padding * 2 + (nameText ? nameSpace : 0));
             textBox.ForceUpdateRectTransforms();

@@ -578,7 +578,7 @@ namespace LORMEZA {
                 nameText = null;
                 Destroy(gameObject);
             }
-            else
+            else if (!simultaneousMode) // RunLine already called back for a simultaneous line
             {
                 onDialogueLineFinished();
             }
@@ -1033,7 +1033,7 @@ namespace LORMEZA {
 
                 yield return null;
 
-                if (speaker != null)
+                if (speaker != null && speaker.nameText)
                 {
                     yield return PositionName(speaker.nameText.transform);
                 }

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Yarn.Unity;
 using Convert = System.Convert;
+using CultureInfo = System.Globalization.CultureInfo;
 
 namespace LORMEZA
 {
@@ -114,9 +115,9 @@ namespace LORMEZA
             {
                 bubble = Instantiate(timedBubblePrefab, transform.parent);
                 
-                // For example, "sim: 2.5" gives 2.5 seconds. Parsing follows the current culture
-                // and throws on a non-numeric value.
-                float dur = Convert.ToSingle(tag.Replace("sim:", "").Trim());
+                // For example, "sim: 2.5" gives 2.5 seconds on any system locale. Parsing throws
+                // on a non-numeric value.
+                float dur = Convert.ToSingle(tag.Replace("sim:", "").Trim(), CultureInfo.InvariantCulture);
                 bubble.SetSimultaneousMode(this, dur);
                 
                 outstandingSimultaneous.Add(bubble);
