@@ -292,6 +292,10 @@ public class TalkTests : EngineTest
         Assert.False(gm.dialogueRunner.IsDialogueRunning);
         Assert.Equal(0, fade.alpha);
         Assert.Single(gm.confirmSound.playedClips);
+        gm.dialogueRunner.StartDialogue("T");
+        Engine.Step(6);
+        bottom.UserRequestedViewAdvancement(); // a press in the fade-in shows the whole line
+        Assert.Equal((1f, int.MaxValue), (fade.alpha, text.maxVisibleCharacters));
     }
 
     SpeechBubbleNew NewBubble(Transform target, float angle = -30) => Make<SpeechBubbleNew>(n =>

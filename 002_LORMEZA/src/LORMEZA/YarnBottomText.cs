@@ -129,6 +129,7 @@ namespace LORMEZA
                 // coroutine as well.
                 
                 typewriter.SkipTypewriter();
+                lineText.maxVisibleCharacters = int.MaxValue;
                 canvasGroup.alpha = 1;
                 canvasGroup.interactable = true;
                 canvasGroup.blocksRaycasts = true;
