@@ -104,6 +104,12 @@ public class NameTests : EngineTest
         Assert.Equal('A', c.letterSelects[2].letter);
         InputAction.Press("Gameplay/Interact");
         Assert.Equal(4, selects);
+        c.gameObject.SetActive(false);
+        Keyboard.Type('d');   // disabled: ignored
+        Assert.Equal(4, selects);
+        c.gameObject.SetActive(true);
+        Keyboard.Type('d');
+        Assert.Equal(5, selects);
     }
 
     [Fact]
@@ -113,6 +119,8 @@ public class NameTests : EngineTest
         var sphere = line.movingSphere.transform;
         Engine.Step();
         Assert.Equal(29, Lines().Length);
+        line.BackUp(' ');   // no move yet: ignored
+        line.ChangeHighlight(26);
         line.Branch('A');
         Engine.Run(.3f);
         Assert.Equal(57, Lines().Length);

@@ -240,6 +240,7 @@ public class PcWorldTests : EngineTest
         var prefab = FishPrefab(speed: 1, lifetime: 2);
         var free = Object.Instantiate(prefab);
         var caught = Object.Instantiate(prefab, new Vector3(0, 0, 5), Quaternion.identity);
+        var late = Object.Instantiate(prefab);
         var bobber = new GameObject("Bobber").transform;
         bobber.position = new Vector3(3, 0, 5);
         var sprite = free.GetComponent<SpriteRenderer>();
@@ -256,8 +257,9 @@ public class PcWorldTests : EngineTest
         Assert.True(Vector3.Distance(bobber.position, Center()) < 1e-3f && caught.transform.position != new Vector3(2, 0, 5));
         Engine.Run(0.5f);
         Assert.InRange(sprite.color.a, 0.1f, 0.9f);
+        late.CircleBobbler(bobber);   // caught while fading out: fades back in
         Engine.Run(0.55f);
-        Assert.True(free == null && caught != null);
+        Assert.True(free == null && caught != null && late.GetComponent<SpriteRenderer>().color.a > .7f);
     }
 
     static RoadWaypoint Waypoint(Vector3 at, bool trigger = false, params RoadConnection[] next) => Make<RoadWaypoint>(w =>
@@ -386,6 +388,7 @@ public class PcWorldTests : EngineTest
     {
         Make<Camera>(c => (c.tag, c.transform.position) = ("MainCamera", new Vector3(-10, 0, -10)));
         var jiggle = Make<RotateJiggle>(j => (j.rotations, j.startDelay, j.shiftTime) = (new[] { Vector3.forward * 30, Vector3.forward * -30 }, 1, 1));
+        var still = Make<RotateJiggle>(j => j.rotations = new Vector3[0]);   // the inspector's default
         var away = Quaternion.Euler(0, 45, 0);
         Engine.Step(1);
         Assert.True(Quaternion.Angle(away, jiggle.transform.rotation) < .01f);
@@ -394,6 +397,7 @@ public class PcWorldTests : EngineTest
             Engine.Run(wait);
             Assert.True(Quaternion.Angle(away * Quaternion.Euler(0, 0, tilt), jiggle.transform.rotation) < .5f);
         }
+        Assert.True(Quaternion.Angle(away, still.transform.rotation) < .01f);
     }
 
     // A floor x -1..2, z -1..3.5 with a wall from z 3; the walker starts at the origin facing +z.

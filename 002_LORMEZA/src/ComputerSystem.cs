@@ -64,6 +64,7 @@ public class ComputerSystem : MonoBehaviour {
 		eventSystem.enabled = false;
 		GameManager.instance.eventSystem.enabled = true;
 		GameManager.instance.playerInst.SetBlock(this, false);
+		customMouse.enabled = false;
 		GameManager.instance.ui.gameObject.SetActive(true);
 		playerActions.Gameplay.Menu.started -= Deactivate;
 		playerActions.Gameplay.Disable();

@@ -65,8 +65,11 @@ public class Fish : MonoBehaviour
 
     public void CircleBobbler(Transform bobber)
     {
-        // Stops the fade and the timed destroy, so a caught fish stays alive.
+        // Stops the fade and the timed destroy, so a caught fish stays alive and fades back in.
         StopAllCoroutines();
+        var rend = GetComponent<SpriteRenderer>();
+        DOTween.Kill(rend);
+        rend.DOColor(Color.white, fadeInTime);
         StartCoroutine(CircleBobberCoroutine(bobber));
     }
 

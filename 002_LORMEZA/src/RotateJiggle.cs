@@ -26,7 +26,7 @@ public class RotateJiggle : MonoBehaviour
             yield return null;
             transform.LookAt(transform.position + (transform.position - Camera.main.transform.position));
         }
-        while (true)
+        while (rotations.Length > 0)
         { 
             foreach (Vector3 v in rotations)
             {
@@ -34,8 +34,6 @@ public class RotateJiggle : MonoBehaviour
                 // movement.
                 var target = Quaternion.LookRotation(transform.position - Camera.main.transform.position, Vector3.up);
                 transform.DORotateQuaternion(target * Quaternion.Euler(v), shiftTime).SetEase(Ease.InOutCubic);
-                // An empty rotations array makes this loop spin without yielding and hang the
-                // frame.
                 yield return new WaitForSeconds(shiftTime);
             }
         }

@@ -58,9 +58,6 @@ namespace LORMEZA
             playerActions.Gameplay.Interact.started += NextLetter;
             playerActions.Gameplay.Cancel.started += PrevLetter;
             playerActions.Gameplay.Menu.started += ConfirmName;
-            // Typed letters skip scrolling: the slot jumps straight to that letter and the cursor
-            // moves on.
-            Keyboard.current.onTextInput += GetKeyInput;
 
             UpdateLetterVisuals();
         }
@@ -81,11 +78,15 @@ namespace LORMEZA
         private void OnEnable()
         {
             playerActions.Gameplay.Enable();
+            // Typed letters skip scrolling: the slot jumps straight to that letter and the cursor
+            // moves on.
+            Keyboard.current.onTextInput += GetKeyInput;
         }
 
         private void OnDisable()
         {
             playerActions.Gameplay.Disable();
+            Keyboard.current.onTextInput -= GetKeyInput;
         }
 
         private void Update()

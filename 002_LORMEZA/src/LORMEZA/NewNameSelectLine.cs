@@ -161,12 +161,12 @@ namespace LORMEZA
         }
 
         /// <summary>
-        /// Does nothing on an empty path; otherwise the backward move is queued and played back
-        /// later in Update.
+        /// Does nothing before the first forward move; otherwise the backward move is queued and
+        /// played back later in Update.
         /// </summary>
         public void BackUp(char prevLetter)
         {
-            if (chosenPath.Count > 0)
+            if (lockedLevel > 0)
             {
                 lockedLevel--;
                 moveStack.Enqueue(false);

@@ -100,7 +100,8 @@ namespace LORMEZA {
 				green2.SetActive(true);
 			light2Color = StoplightColor.Green;
 
-			await TrafficControl();
+			if (this != null)
+				await TrafficControl();
 		}
 	}
 }
