@@ -233,6 +233,7 @@ public class BootTests : EngineTest
         Assert.Equal(0.5f, music.source1.volume, 1);
         Engine.Run(1.1f);
         Assert.Equal((a, 1f, 0f, true), (music.source2.clip, music.source2.volume, music.source1.volume, music.usingSource2));
+        Assert.Equal(new[] { a }, music.source2.playedClips); // not restarted after fading in
         music.LoadMusic(b, true);
         Engine.Run(0.5f);
         float p = music.swapProgress;

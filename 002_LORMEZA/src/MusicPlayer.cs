@@ -149,8 +149,9 @@ public class MusicPlayer : MonoBehaviour
 
         newSource.volume = 1f;
 
-        // Play restarts the new source from the start of its clip, even if it was already playing.
-        newSource.Play();
+        // The track that faded in plays on; only a stopped source is started again.
+        if (newSource.isPlaying == false)
+            newSource.Play();
         swapProgress = 1f;
         oldSource.volume = 0f;
         newSource.volume = 1f;
