@@ -37,6 +37,7 @@ namespace LORMEZA
             if(nameText.chara.heldLetters.Count > 0) { nameText.chara.ReturnLetter(this, pos); yield break;}
 
             nameText.chara.heldLetters.Add(this);
+            rb.isKinematic = false;
 
             damageCollider.enabled = false;
 
@@ -79,6 +80,7 @@ namespace LORMEZA
             time = 0f;
             var lastSpeed = 0f;
             playedFeedBacks = false;
+            damager.enabled = true;
             damageCollider.enabled = true;
             while (time < fallTime)
             {
@@ -103,7 +105,7 @@ namespace LORMEZA
             }
 
             damageCollider.enabled = false;
-            // The damager is disabled here and never turned back on in this script.
+            // The damager is disabled here and turned back on at the next drop.
             damager.enabled = false;
             rb.isKinematic = true;
             startPos = transform.position;
