@@ -45,13 +45,13 @@ namespace LORMEZA
             // extension or, when the held letter is something else, goes straight back.
             if (nameText.chara.heldLetters.Count > 0)
             {
-                LetterT T2 = nameText.chara.heldLetters[0] as LetterT;
-                if (T2 != null)
+                LetterT otherLetter = nameText.chara.heldLetters[0] as LetterT;
+                if (otherLetter != null)
                 {
                     // The count is raised before the call, so the first extender sits one
                     // extenderSpace above the base and each later one sits one step higher.
-                    T2.extensionCount += 1;
-                    yield return DoExtender(nameText, T2, T2.extensionCount, localStartPos, pos);
+                    otherLetter.extensionCount += 1;
+                    yield return DoExtender(nameText, otherLetter, otherLetter.extensionCount, localStartPos, pos);
                     yield break;
                 }
                 else
