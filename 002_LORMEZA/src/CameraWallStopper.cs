@@ -26,7 +26,7 @@ public class CameraWallStopper : CinemachineExtension
         {
             maxZ = forwardHit.point.z - width;
             // Pushes the camera back to width in front of the wall hit.
-            state.PositionCorrection += forwardHit.point + Vector3.back * width - (Vector3)state.CorrectedPosition;
+            state.PositionCorrection += forwardHit.point + Vector3.back * width - state.CorrectedPosition;
             onFrontWall = true;
         }
         else
@@ -39,7 +39,7 @@ public class CameraWallStopper : CinemachineExtension
         if (!confineModsMovement && state.RawPosition.x <= checkPos.x && Physics.SphereCast(checkPos, 0.05f, Vector3.left, out RaycastHit leftHit, width, layerMask))
         {
             minX = leftHit.point.x + width;
-            state.PositionCorrection += leftHit.point + Vector3.right * width - (Vector3)state.CorrectedPosition;
+            state.PositionCorrection += leftHit.point + Vector3.right * width - state.CorrectedPosition;
             onLeftWall = true;
         }
         else
@@ -53,7 +53,7 @@ public class CameraWallStopper : CinemachineExtension
         if (!confineModsMovement && state.RawPosition.x >= checkPos.x && Physics.SphereCast(checkPos, 0.05f, Vector3.right, out RaycastHit rightHit, width, layerMask))
         {
             maxX = rightHit.point.x - width;
-            state.PositionCorrection += rightHit.point + Vector3.left * width - (Vector3)state.CorrectedPosition;
+            state.PositionCorrection += rightHit.point + Vector3.left * width - state.CorrectedPosition;
             onRightWall = true;
         }
         else

@@ -27,8 +27,8 @@ public class DemoEndMenu : MonoBehaviour
     public void ToMainMenu()
     {
         if(GameManager.instance.useAddressables)
-            Addressables.LoadSceneAsync(GameManager.instance.sharedData.scenes[$"mainMenu"]);
+            Addressables.LoadSceneAsync(GameManager.instance.sharedData.scenes["mainMenu"]);
         else
-            SceneManager.LoadSceneAsync($"mainMenu");
+            SceneManager.LoadSceneAsync("mainMenu");
     }
 }

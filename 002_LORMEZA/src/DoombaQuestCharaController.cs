@@ -65,7 +65,6 @@ public class DoombaQuestCharaController : MonoBehaviour
         rb.linearVelocityX += velocityChange.x;
 
         lastMove = v;
-        lastMove = v;
 
         anim.SetBool("moving", moveValue.x != 0);
     }

@@ -32,7 +32,7 @@ public class LetterSelect : MonoBehaviour
         {
             if (letterIndex != 26)
             {
-                return (char)(65 + (int)letterIndex);
+                return (char)('A' + letterIndex);
             }
             return ' ';
         }
@@ -53,7 +53,7 @@ public class LetterSelect : MonoBehaviour
 
     public void JumpToLetter(char letter)
     {
-        currentLetter = letter - 65;
+        currentLetter = letter - 'A';
         // A and B fall below minLetter, so they move to their copies at 27 and 28.
         if (currentLetter < minLetter)
         {

@@ -116,7 +116,7 @@ namespace LORMEZA
             {
                 // Idle time scales by a curve over the HP fraction, e.g. 5 of 10 HP evaluates the
                 // curve at 0.5.
-                float startWaitTime = startIdleTime * idleMultiplier.Evaluate((float)chara.currentHP / (float)chara.MaxHP);
+                float startWaitTime = startIdleTime * idleMultiplier.Evaluate((float)chara.currentHP / chara.MaxHP);
                 yield return new WaitForSeconds(startWaitTime);
 
                 if (defeated)

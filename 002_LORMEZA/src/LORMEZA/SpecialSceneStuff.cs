@@ -61,7 +61,7 @@ namespace LORMEZA
             // body keeps its own distance.
             if (cinemachineBase is CinemachineFramingTransposer framingTransposer)
             {
-                (cinemachineBase as CinemachineFramingTransposer).m_CameraDistance = cameraDistance;
+                framingTransposer.m_CameraDistance = cameraDistance;
             }
 
             StartCoroutine(EnterSceneActions());

@@ -82,11 +82,9 @@ namespace LORMEZA
         public void Reflect(Vector3 normal)
         {
             normal = new Vector3(normal.x, 0.0f, normal.z).normalized;
-            transform.InverseTransformDirection(currentMove);
             // Only the horizontal part of the normal is used so bounces never tilt the heading up
             // or down.
             currentMove = Vector3.Reflect(currentMove, normal);
-            transform.InverseTransformDirection(currentMove);
         }
 
         public void OutOfControl()
