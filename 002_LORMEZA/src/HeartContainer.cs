@@ -39,8 +39,7 @@ public class HeartContainer : MonoBehaviour
         // maxHP must not exceed the count last passed to InitHearts, or hearts[i] is out of range.
         for (int i = 0; i < maxHP; i++)
         {
-            Sprite s = i < currentHP ? fullHeart : emptyHeart;
-            hearts[i].sprite = s;
+            hearts[i].sprite = i < currentHP ? fullHeart : emptyHeart;
         }
     }
 }

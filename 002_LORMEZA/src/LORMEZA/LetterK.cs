@@ -66,10 +66,10 @@ namespace LORMEZA
                 // The radius grows by outSpeed per second. Example: with lerpPos.z 1 and outSpeed
                 // 3, the radius is 4 after one second, when 360 degrees have been covered at
                 // circleSpeed 360.
-                var cirlceOutPos = nameText.chara.transform.position
+                var circleOutPos = nameText.chara.transform.position
                     + (Quaternion.AngleAxis(angleTraveled + startSpinRot, Vector3.up) * Vector3.forward) * (lerpPos.z + (outSpeed * time))
                     + Vector3.up * lerpPos.y;
-                transform.position = cirlceOutPos;
+                transform.position = circleOutPos;
             }
             // The collider is switched off before the return so the letter cannot hit anything on
             // the way back.

@@ -79,8 +79,7 @@ namespace LORMEZA
                 }
                 else
                 {
-                    Vector3 movement = move2D.normalized * walkSpeed;
-                    chara.movement = movement;
+                    chara.movement = move2D.normalized * walkSpeed;
                     return;
                 }
             }

@@ -29,8 +29,7 @@ namespace LORMEZA
             // requirement.
             if (inPartyRequirements != null) {
                 if (inPartyRequirements.Length > 0) {
-                    bool all = inPartyRequirements.All(x => GameManager.instance.inParty.Contains(x));
-                    if (!all) {
+                    if (!inPartyRequirements.All(x => GameManager.instance.inParty.Contains(x))) {
                         return;
                     }
                 }

@@ -231,8 +231,7 @@ namespace LORMEZA
             float sf = canvas.scaleFactor;
             float sfx = anchoredPos.x * sf;
             float sfy = anchoredPos.y * sf;
-            var realScreenSpace = new Vector2(sfx + cw / 2, sfy + ch / 2);
-            return realScreenSpace;
+            return new Vector2(sfx + cw / 2, sfy + ch / 2);
         }
         
         //Gets distance from middle of box down handle to box's edge in pixels
@@ -281,14 +280,14 @@ namespace LORMEZA
                     width = opt.textBounds.size.x;
             }
             // Reads optionsText[0], so an empty options array throws here.
-            textBox.GetComponent<RectTransform>().sizeDelta = new Vector2(width + padding * 2, (optionsText.Length - 1) * spacing + optionsText[0].bounds.extents.y * 2 + padding * 2 + nameSpace);
+            textBox.sizeDelta = new Vector2(width + padding * 2, (optionsText.Length - 1) * spacing + optionsText[0].bounds.extents.y * 2 + padding * 2 + nameSpace);
 
             selectBgInst = Instantiate(selectBg);
             selectBgInst.transform.SetParent(text.transform, false);
             selectBgInst.GetComponent<RectTransform>().anchoredPosition =
                 optionsText[0].GetComponent<RectTransform>().anchoredPosition;
             selectBgInst.GetComponent<RectTransform>().sizeDelta = new Vector2(
-                textBox.GetComponent<RectTransform>().sizeDelta.x - padding, spacing);
+                textBox.sizeDelta.x - padding, spacing);
             // Put first so the highlight draws behind the option texts.
             selectBgInst.transform.SetAsFirstSibling();
 
@@ -395,7 +394,7 @@ namespace LORMEZA
             text.SetText(dialogueLine.Text.Text);
             text.ForceMeshUpdate();
             cachedMeshInfo = text.textInfo.CopyMeshInfoVertexData();
-            textBox.GetComponent<RectTransform>().sizeDelta =
+            textBox.sizeDelta =
                 new Vector2(Mathf.Clamp(text.bounds.size.x + padding * 2, minWidth, Mathf.Infinity), text.bounds.size.y + padding * 2 + (nameText ? nameSpace : 0));
             textBox.ForceUpdateRectTransforms();
             Reposition();
@@ -411,7 +410,7 @@ namespace LORMEZA
             text.SetText(newText);
             text.ForceMeshUpdate();
             cachedMeshInfo = text.textInfo.CopyMeshInfoVertexData();
-            textBox.GetComponent<RectTransform>().sizeDelta =
+            textBox.sizeDelta =
                 new Vector2(Mathf.Clamp(text.bounds.size.x + padding * 2, minWidth, Mathf.Infinity), text.bounds.size.y + padding * 2 + (nameText ? nameSpace : 0));
             textBox.ForceUpdateRectTransforms();
             Reposition();
@@ -421,7 +420,6 @@ namespace LORMEZA
 
         public IEnumerator PositionName(Transform nameText)
         {
-            var textBox = this.textBox.GetComponent<RectTransform>();
             var pos = textBox.anchoredPosition + Vector2.up * (textBox.sizeDelta.y / 2 - 10) 
                                                + Vector2.left * (textBox.sizeDelta.x /2 + 15);
             // The near clip plane is used as depth so ScreenToWorldPoint gives a point just in
@@ -447,8 +445,8 @@ namespace LORMEZA
 
             speechNameText = Instantiate(speechNameTextPref);
             speechNameText.SetParent(transform, false);
-            speechNameText.sizeDelta = this.textBox.sizeDelta;
-            speechNameText.anchoredPosition = this.textBox.anchoredPosition;
+            speechNameText.sizeDelta = textBox.sizeDelta;
+            speechNameText.anchoredPosition = textBox.anchoredPosition;
             speechNameText.GetComponent<TextMeshProUGUI>()
                 .SetText(nameText.GetComponent<NameText>().chara.charaName);
         }

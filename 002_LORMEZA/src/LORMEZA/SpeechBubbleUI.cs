@@ -320,8 +320,7 @@ namespace LORMEZA {
                 handleDistFromCenter = 0;
             }
 
-            var m = line.Metadata != null && line.Metadata.Contains("money");
-            GameManager.instance.ui.SetMoney(m);
+            GameManager.instance.ui.SetMoney(line.Metadata != null && line.Metadata.Contains("money"));
 
             boundToScreen = line.Metadata == null || !line.Metadata.Contains("unbound");
 
@@ -741,9 +740,8 @@ namespace LORMEZA {
             // stays centred on the span it covers.
             handle.anchoredPosition = ScreenSpaceToUISpace(handleStartPosInScreenSpace + dir*handleDistFromCenter/2);
             handleFore.anchoredPosition = handle.anchoredPosition;
-            // 57.29578 converts radians to degrees. Vector3.back makes positive (rightward) angles
-            // turn clockwise on screen.
-            handle.rotation = Quaternion.Euler(Vector3.back*57.29578f*radians);
+            // Vector3.back makes positive (rightward) angles turn clockwise on screen.
+            handle.rotation = Quaternion.Euler(Vector3.back*Mathf.Rad2Deg*radians);
             handleFore.rotation = handle.rotation;
             textBox.anchoredPosition = ScreenSpaceToUISpace(textPos);
 
@@ -1000,8 +998,7 @@ namespace LORMEZA {
 
                     if (i < dialogueOptions.Length - 1)
                     {
-                        var rt = Instantiate(optionDivider, textBox);
-                        dividers[i] = rt;
+                        dividers[i] = Instantiate(optionDivider, textBox);
                     }
                 }
 
