@@ -82,7 +82,7 @@ namespace LORMEZA
 
         IEnumerator DoRolls()
         {
-            while (1 == 1)
+            while (true)
             {
                 if (trapDir >= 0)
                 {

@@ -18,8 +18,7 @@ namespace LORMEZA
         {
             // A quantity of 1 shows the bare name; any other quantity shows, for example, "Potion
             // x 3".
-            string label =  item.quantity == 1 ? item.name : item.name + " x " + item.quantity;
-            this.label.SetText(label);
+            label.SetText(item.quantity == 1 ? item.name : item.name + " x " + item.quantity);
             this.icon.sprite = item.item.icon;
 
             this.item = item;

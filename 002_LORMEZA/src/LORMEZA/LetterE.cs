@@ -85,8 +85,8 @@ namespace LORMEZA
                 time += Time.deltaTime;
                 // The return target is recomputed every frame from the name's local space so the
                 // letter lands in its slot even if the name moved meanwhile.
-                Vector3 pos2 = nameText.transform.TransformPoint(localStartPos);
-                transform.position = Vector3.Lerp(endPos, pos2, time / lerpToTime);
+                Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
+                transform.position = Vector3.Lerp(endPos, newPos, time / lerpToTime);
                 transform.rotation = Quaternion.Lerp(endRot, startRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
@@ -102,17 +102,13 @@ namespace LORMEZA
             }
             activated = true;
             hitAud.Play();
-            IImpactable impactabe = other.GetComponentInParent<IImpactable>();
-            if (impactabe == null)
-            {
-                impactabe = other.GetComponentInParent<IImpactable>();
-            }
+            IImpactable impactable = other.GetComponentInParent<IImpactable>();
 
-            if (impactabe != null)
+            if (impactable != null)
             {
                 Vector3 direction = new Vector3(other.transform.position.x - transform.position.x, 0,
                     other.transform.position.z - transform.position.z).normalized;
-                impactabe.AddImpact(direction, 10f, true);
+                impactable.AddImpact(direction, 10f, true);
                 onHit.Invoke();
             }
         }

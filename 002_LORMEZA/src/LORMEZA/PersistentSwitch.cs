@@ -47,9 +47,9 @@ namespace LORMEZA
             }
         }
 
-        public void ChangeState(bool activated) {
+        public void ChangeState(bool state) {
             string switchName = TrueVarName();
-            GameManager.instance.SetBool(switchName, activated);
+            GameManager.instance.SetBool(switchName, state);
         }
 
         public void ToggleState() {
@@ -69,9 +69,7 @@ namespace LORMEZA
             if (local) {
                 string tempSwitchVar = switchVariable.StartsWith('$') ? switchVariable.Substring(1) : switchVariable;
 
-                if (local) {
-                    tempSwitchVar = $"$sc{SceneManager.GetActiveScene().buildIndex}_{tempSwitchVar}";
-                }
+                tempSwitchVar = $"$sc{SceneManager.GetActiveScene().buildIndex}_{tempSwitchVar}";
 
                 return tempSwitchVar;
             } else {
