@@ -33,7 +33,7 @@ public class RandomBookshelf : MonoBehaviour
     public void Generate () {
         List<Vector3> verts = new List<Vector3>();
         List<int> tris = new List<int>();
-        List<Vector2> uvs = new List<Vector2>();
+        List<Vector2> meshUvs = new List<Vector2>();
 
         Vector3 topLeft = Vector3.zero;
         Vector3 topRight = Vector3.zero;
@@ -71,7 +71,7 @@ public class RandomBookshelf : MonoBehaviour
                             shelfModSize = new Vector3(Random.Range(0, maxSizeVariation.x), Random.Range(0, maxSizeVariation.y), Random.Range(0, maxSizeVariation.z));
 
                             if (shelfProgression > -shelfSize.x / 2) {
-                                AddQuad(verts, tris, uvs, chooseCover, topRight, back_tr, bottomRight, back_br, BookshelfSide.Right);
+                                AddQuad(verts, tris, meshUvs, chooseCover, topRight, back_tr, bottomRight, back_br, BookshelfSide.Right);
                             }
 
                             chooseCover = new Vector2Int(Random.Range(0, bookTextureCount.x), Random.Range(0, bookTextureCount.y));
@@ -99,21 +99,21 @@ public class RandomBookshelf : MonoBehaviour
                         back_br = localShelfStart + new Vector3(shelfProgression + baseWidth + shelfModSize.x, shelfBottom, backDepth);
 
                         //Add front quad
-                        AddQuad(verts, tris, uvs, chooseCover, topLeft, topRight, bottomLeft, bottomRight, BookshelfSide.Front);
+                        AddQuad(verts, tris, meshUvs, chooseCover, topLeft, topRight, bottomLeft, bottomRight, BookshelfSide.Front);
 
                         if (placeSide) {   
-                            AddQuad(verts, tris, uvs, chooseCover, back_tl, topLeft, back_bl, bottomLeft, BookshelfSide.Left);
+                            AddQuad(verts, tris, meshUvs, chooseCover, back_tl, topLeft, back_bl, bottomLeft, BookshelfSide.Left);
                         }
 
                         // The top quad joins the back top edge to the front top edge.
-                        AddQuad(verts, tris, uvs, chooseCover, back_tl, back_tr, topLeft, topRight, BookshelfSide.Top);
+                        AddQuad(verts, tris, meshUvs, chooseCover, back_tl, back_tr, topLeft, topRight, BookshelfSide.Top);
                     }
 
                     shelfProgression += shelfModSize.x;
                 }
 
                 // Closes the last book of the row with a right side.
-                AddQuad(verts, tris, uvs, chooseCover, topRight, back_tr, bottomRight, back_br, BookshelfSide.Right);
+                AddQuad(verts, tris, meshUvs, chooseCover, topRight, back_tr, bottomRight, back_br, BookshelfSide.Right);
             }
         }
 
@@ -123,7 +123,7 @@ public class RandomBookshelf : MonoBehaviour
         shelf.SetVertices(verts.ToArray());
         shelf.SetTriangles(tris.ToArray(), 0);
 
-        shelf.SetUVs(0, uvs.ToArray());
+        shelf.SetUVs(0, meshUvs.ToArray());
 
         shelf.RecalculateNormals();
         shelf.RecalculateBounds();

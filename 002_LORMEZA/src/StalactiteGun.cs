@@ -148,7 +148,7 @@ public class StalactiteGun : MonoBehaviour
         for (int i = 0; i < loadCount; i++) {
             // Positions are taken before the move so each spike slides to its neighbor's starting
             // place.
-            Vector3[] targetPos = spikes.Select(s => s.transform.position).ToArray();
+            Vector3[] startPositions = spikes.Select(s => s.transform.position).ToArray();
 
             // The first spike is moved to the last slot and shown, then the rest move up one slot.
             spikes[0].position = spikes[spikes.Count - 1].position;
@@ -160,7 +160,7 @@ public class StalactiteGun : MonoBehaviour
                 float t = timer / reloadTime;
 
                 for (int j = 1; j < spikes.Count; j++) {
-                    spikes[j].transform.position = Vector3.Lerp(targetPos[j], targetPos[j - 1], t);
+                    spikes[j].transform.position = Vector3.Lerp(startPositions[j], startPositions[j - 1], t);
                 }
 
                 yield return null;
@@ -168,7 +168,7 @@ public class StalactiteGun : MonoBehaviour
             }
 
             for (int j = 1; j < spikes.Count; j++) {
-                spikes[j].transform.position = targetPos[j - 1];
+                spikes[j].transform.position = startPositions[j - 1];
             }
 
             // Rotating the list puts the moved spike at the end, so spikes[0] is the next one to

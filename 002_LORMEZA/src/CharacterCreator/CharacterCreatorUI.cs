@@ -295,14 +295,13 @@ namespace CharacterCreator
             GameManager.StartSceneTransition("introText2", "");
         }
         /// <summary>
-        /// Builds an in-memory profile named "NEWCHARA" from the current choices. The local
-        /// variable hides the field, hence this.chara.
+        /// Builds an in-memory profile named "NEWCHARA" from the current choices.
         /// </summary>
         public void SaveChara()
         {
-            CharacterProfile chara = ScriptableObject.CreateInstance<CharacterProfile>();
-            chara.chosenOptions = this.chara.GetChosenOptions();
-            chara.charaName = "NEWCHARA";
+            CharacterProfile profile = ScriptableObject.CreateInstance<CharacterProfile>();
+            profile.chosenOptions = chara.GetChosenOptions();
+            profile.charaName = "NEWCHARA";
         }
     }
 

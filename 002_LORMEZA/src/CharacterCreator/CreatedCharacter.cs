@@ -209,8 +209,8 @@ namespace CharacterCreator
                     if (unskinnedMeshObject != null)
                         unskinnedMeshObject.material = newSkin;
                 }
-                foreach (var depChara in dependentObjects)
-                    depChara.ApplySkin(newSkin);
+                foreach (var dependent in dependentObjects)
+                    dependent.ApplySkin(newSkin);
             }
 
             /// <summary>
@@ -243,9 +243,9 @@ namespace CharacterCreator
                 // type.
                 if (!meshOption.symbolic && meshOption.optionType == type)
                     return this;
-                foreach (var depChara in dependentObjects)
+                foreach (var dependent in dependentObjects)
                 {
-                    var found = depChara.FindOptionByTypeInTree(type);
+                    var found = dependent.FindOptionByTypeInTree(type);
                     if (found != null)
                         return found;
                 }
@@ -476,10 +476,10 @@ namespace CharacterCreator
             else
             {
                 // With duplicates the last matching entry wins.
-                foreach (var chara in chosenOptions)
+                foreach (var entry in chosenOptions)
                 {
-                    if (chara.Value != null && chara.Value.meshOption == option)
-                        chosenOption = chara.Value;
+                    if (entry.Value != null && entry.Value.meshOption == option)
+                        chosenOption = entry.Value;
                 }
             }
 

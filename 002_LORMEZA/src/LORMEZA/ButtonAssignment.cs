@@ -207,16 +207,16 @@ namespace LORMEZA
             // Maps 'A' to 0 through 'Z' to 25, so the name must hold only uppercase letters or
             // this indexes outside the description table.
             int descriptionIndex = GameManager.instance.playerName[cursorPos] - 65; // A = 65 in ASCII
-            var letterDescription = GameManager.instance.sharedData.letterDescriptions[descriptionIndex];
+            var letterInfo = GameManager.instance.sharedData.letterDescriptions[descriptionIndex];
             var desString = string.Format("Letter: {0}\n" +
                 "Damage: {1}\n" +
                 "Can Pass Through Walls: {2}\n\n" +
                 "{3}", 
-                letterDescription.letter, letterDescription.damageType,
-                letterDescription.canPassThroughWalls ? "Yes" : "No",
-                letterDescription.description);
+                letterInfo.letter, letterInfo.damageType,
+                letterInfo.canPassThroughWalls ? "Yes" : "No",
+                letterInfo.description);
 
-            this.letterDescription.SetText(desString);
+            letterDescription.SetText(desString);
         }
     }
 }

@@ -167,14 +167,14 @@ namespace LORMEZA
         {
             // The sum wraps around on overflow. For example, "AB" gives 0·26+1 = 1, and "BA" gives
             // 1·26+0 = 26. Characters below 'A' add negative amounts.
-            int baseName = 0;
+            int output = 0;
 
             foreach (char c in name)
             {
-                baseName = baseName * 26 + (c - 'A');
+                output = output * 26 + (c - 'A');
             }
 
-            return baseName;
+            return output;
         }
         
     }

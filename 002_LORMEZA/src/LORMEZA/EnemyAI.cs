@@ -124,9 +124,9 @@ namespace LORMEZA
             {
                 // The dissolve material takes each renderer's own texture so the burn shows the
                 // enemy's look.
-                Texture oldMat = oldMats[i].mainTexture;
+                Texture oldTexture = oldMats[i].mainTexture;
                 flashingRenderers[i].material = deathMat;
-                flashingRenderers[i].material.mainTexture = oldMat;
+                flashingRenderers[i].material.mainTexture = oldTexture;
             }
 
             for (float time = 0.0f; time < deathTime; time += Time.deltaTime)

@@ -290,10 +290,10 @@ namespace LORMEZA
 
             chara.movement = Vector3.zero;
             // Faces back toward the start point at the boss's current height.
-            Vector3 delta = new Vector3(startPos.x, transform.position.y, startPos.z);
-            if (delta.magnitude > 0.0f)
+            Vector3 lookTarget = new Vector3(startPos.x, transform.position.y, startPos.z);
+            if (lookTarget.magnitude > 0.0f)
             {
-                transform.DOLookAt(delta, 0.4f);
+                transform.DOLookAt(lookTarget, 0.4f);
             }
             yield return new WaitForSeconds(0.5f);
             chara.accelerate = oldAcc;

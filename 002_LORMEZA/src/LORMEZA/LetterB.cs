@@ -169,16 +169,16 @@ namespace LORMEZA
             clone.clone = true;
             clone.SetBlock(this, true);
 
-            foreach (var rend in clone.createdChara.renderers)
+            foreach (var cloneRenderer in clone.createdChara.renderers)
             {
                 // Every material slot is replaced with cloneMaterial so the slot count stays the
                 // same.
-                var mats = new Material[rend.materials.Length];
+                var mats = new Material[cloneRenderer.materials.Length];
                 for (int i = 0; i < mats.Length; i++)
                 {
                     mats[i] = cloneMaterial;
                 }
-                rend.materials = mats;
+                cloneRenderer.materials = mats;
             }
         }
 

@@ -81,16 +81,16 @@ namespace LORMEZA
 
             // The return starts from wherever the spin left the letter, not from the original end
             // point.
-            Vector3 pos2 = transform.position;
-            Quaternion rot = transform.rotation;
+            Vector3 returnStartPos = transform.position;
+            Quaternion returnStartRot = transform.rotation;
             time = 0;
             while (time < lerpToTime)
             {
                 yield return new WaitForFixedUpdate();
                 time += Time.deltaTime;
                 Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
-                transform.position = Vector3.Lerp(pos2, newPos, time / lerpToTime);
-                transform.rotation = Quaternion.Lerp(rot, startRot, time / lerpToTime);
+                transform.position = Vector3.Lerp(returnStartPos, newPos, time / lerpToTime);
+                transform.rotation = Quaternion.Lerp(returnStartRot, startRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
 

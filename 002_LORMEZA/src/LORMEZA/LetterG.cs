@@ -97,8 +97,8 @@ namespace LORMEZA
             {
                 yield return new WaitForEndOfFrame();
                 time += Time.deltaTime;
-                Vector3 pos2 = nameText.transform.TransformPoint(localStartPos);
-                transform.position = Vector3.Lerp(endPos, pos2, time / lerpToTime);
+                Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
+                transform.position = Vector3.Lerp(endPos, newPos, time / lerpToTime);
                 transform.rotation = Quaternion.Lerp(endRot, startRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }

@@ -47,11 +47,11 @@ namespace LORMEZA
                 {
                     for ( int i = 0; i < nameText.chara.heldLetters.Count; i++ )
                     {
-                        LetterZ LZ = nameText.chara.heldLetters[i] as LetterZ;
+                        LetterZ heldZ = nameText.chara.heldLetters[i] as LetterZ;
                         // All current Zs get a new size and index so the row is spaced out again
                         // with this one at the end.
-                        LZ.groupSize = nameText.chara.heldLetters.Count+1;
-                        LZ.groupIndex = i;
+                        heldZ.groupSize = nameText.chara.heldLetters.Count+1;
+                        heldZ.groupIndex = i;
                     }
                     groupIndex = nameText.chara.heldLetters.Count;
                     groupSize = nameText.chara.heldLetters.Count+1;
@@ -139,9 +139,9 @@ namespace LORMEZA
                     (nameText.chara.heldLetters[0] as LetterZ).PassHandPos(localLeftHandPos, localRightHandPos);
                 for (int i = 0; i < nameText.chara.heldLetters.Count; i++)
                 {
-                    LetterZ LZ = nameText.chara.heldLetters[i] as LetterZ;
-                    LZ.groupSize = nameText.chara.heldLetters.Count;
-                    LZ.groupIndex = i;
+                    LetterZ heldZ = nameText.chara.heldLetters[i] as LetterZ;
+                    heldZ.groupSize = nameText.chara.heldLetters.Count;
+                    heldZ.groupIndex = i;
                 }
             }
             
@@ -156,9 +156,9 @@ namespace LORMEZA
             {
                 yield return new WaitForEndOfFrame();
                 time += Time.deltaTime;
-                Vector3 localTargetPos = nameText.transform.TransformPoint(localStartPos);
+                Vector3 newPos = nameText.transform.TransformPoint(localStartPos);
 
-                transform.position = Vector3.Lerp(endPos, localTargetPos, time / lerpToTime);
+                transform.position = Vector3.Lerp(endPos, newPos, time / lerpToTime);
                 transform.rotation = Quaternion.Lerp(endRot, startRot, time / lerpToTime);
                 transform.localScale = Vector3.Lerp(lerpScale, startScale, time / lerpToTime);
             }
@@ -179,13 +179,13 @@ namespace LORMEZA
         {
             if ( springActive )
             {
-                StraightProjectile SP = other.GetComponent<StraightProjectile>();
+                StraightProjectile projectile = other.GetComponent<StraightProjectile>();
                 // Trigger-based straight projectiles are reflected along the spring's up axis.
-                if ( SP && SP.useTrigger ) //bound off a straight projectile
+                if ( projectile && projectile.useTrigger ) //bound off a straight projectile
                 {
                     anim.SetTrigger("Spring");
                     onBounce.Invoke();
-                    SP.Reflect(transform.up);
+                    projectile.Reflect(transform.up);
                 }
                 else if ( !other.isTrigger )
                 {

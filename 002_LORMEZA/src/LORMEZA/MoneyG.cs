@@ -27,9 +27,9 @@ namespace LORMEZA
 
         private async Awaitable OnTriggerEnter(Collider other)
         {
-            Chara other_actor = other.GetComponent<Chara>();
+            Chara chara = other.GetComponent<Chara>();
 
-            if (other_actor != null && other_actor.player)
+            if (chara != null && chara.player)
             {
                 // Unity still sends trigger messages to a disabled component, so this flag is what
                 // stops a second collection.

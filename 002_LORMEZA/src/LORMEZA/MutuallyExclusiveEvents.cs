@@ -28,7 +28,7 @@ namespace LORMEZA
             Random.InitState(eventId + GetNameNum(GameManager.instance.playerName));
 
             float rand = Random.value;
-            float crntRand = 0;
+            float cumulativeChance = 0;
             EventType possibleEventType = null;
             
             // First match wins in array order; chances add up, so entries with 0.2 and 0.3 take
@@ -36,8 +36,8 @@ namespace LORMEZA
             foreach(var eventType in eventTypes) {
                 if (!eventType.nameConditional || Regex.IsMatch(GameManager.instance.playerName, eventType.nameCondition)) {
                     if (eventType.chanceConditional) {
-                        crntRand += eventType.chance;
-                        if (rand < crntRand) {
+                        cumulativeChance += eventType.chance;
+                        if (rand < cumulativeChance) {
                             possibleEventType = eventType;
                             break;
                         }

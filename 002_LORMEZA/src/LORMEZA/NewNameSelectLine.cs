@@ -49,7 +49,7 @@ namespace LORMEZA
         /// Moves are queued rather than run at once, so input that arrives while the sphere is
         /// still animating is played back in order once the current move finishes.
         /// </summary>
-        Queue<bool> moveStack = new Queue<bool>();
+        Queue<bool> moveQueue = new Queue<bool>();
         [NonSerialized]
         public NameTreeLevel currentMovingLevel;
 
@@ -169,7 +169,7 @@ namespace LORMEZA
             if (lockedLevel > 0)
             {
                 lockedLevel--;
-                moveStack.Enqueue(false);
+                moveQueue.Enqueue(false);
             }
         }
 
@@ -179,7 +179,7 @@ namespace LORMEZA
             // letter is ignored.
             if (lockedLevel < nameSelectController.letterSelects.Count)
             {
-                moveStack.Enqueue(true);
+                moveQueue.Enqueue(true);
                 lockedLevel++;
             }
         }
@@ -220,9 +220,9 @@ namespace LORMEZA
             // never overlap.
             if (currentMovingLevel == null)
             {
-                if (moveStack.Count > 0)
+                if (moveQueue.Count > 0)
                 {
-                    bool moveForward = moveStack.Dequeue();
+                    bool moveForward = moveQueue.Dequeue();
                     // moving forward
                     if (moveForward)
                     {

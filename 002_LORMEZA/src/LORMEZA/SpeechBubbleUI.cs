@@ -115,7 +115,7 @@ namespace LORMEZA {
 
         private Effects.CoroutineInterruptToken currentStopToken = new Effects.CoroutineInterruptToken();
 
-        private Coroutine runLineIntervalCoroutine = null;
+        private Coroutine runLineInternalCoroutine = null;
 
         private bool autoInterrupt = false;
 
@@ -195,9 +195,9 @@ namespace LORMEZA {
         public void InterruptLine(LocalizedLine dialogueLine, Action onInterruptLineFinished)
         {
             currentLine = dialogueLine;
-            if (runLineIntervalCoroutine != null)
+            if (runLineInternalCoroutine != null)
             {
-                StopCoroutine(runLineIntervalCoroutine);
+                StopCoroutine(runLineInternalCoroutine);
             }
 
             lineText.gameObject.SetActive(true);
@@ -266,7 +266,7 @@ namespace LORMEZA {
 
                 speaker.speaking = true;
                 StopAllCoroutines();
-                runLineIntervalCoroutine = StartCoroutine(RunLineInternal(dialogueLine, onDialogueLineFinished));
+                runLineInternalCoroutine = StartCoroutine(RunLineInternal(dialogueLine, onDialogueLineFinished));
             }
             if (simultaneousMode)
             {
@@ -976,7 +976,7 @@ namespace LORMEZA {
         {
             TextMeshProUGUI[] options = new TextMeshProUGUI[dialogueOptions.Length];
             RectTransform[] dividers = new RectTransform[dialogueOptions.Length - 1];
-            Image background = null;
+            Image selectionHighlight = null;
 
             IEnumerator PresentOptions()
             {
@@ -985,7 +985,7 @@ namespace LORMEZA {
                 canvasGroup.gameObject.SetActive(true);
                 canvasGroup.alpha = 0;
 
-                this.background.sprite = normalBg;
+                background.sprite = normalBg;
                 handleImage.sprite = normalHandle;
                 handleForeImage.sprite = normalHandleFore;
                 layoutGroup.padding = new RectOffset(padding,padding,padding,padding);
@@ -1037,17 +1037,17 @@ namespace LORMEZA {
 
                 canvasGroup.alpha = 1;
 
-                background = Instantiate(selectBg, transform);
+                selectionHighlight = Instantiate(selectBg, transform);
                 // Sibling index 3 puts the highlight in a set spot among the bubble's children. It
                 // depends on the prefab's child order.
-                background.transform.SetSiblingIndex(3);
+                selectionHighlight.transform.SetSiblingIndex(3);
                     
                 // Option positions are relative to the textBox's top, so half its height is added
                 // to line the highlight up with the option centre.
-                background.rectTransform.anchoredPosition = new Vector2(textBox.anchoredPosition.x,
+                selectionHighlight.rectTransform.anchoredPosition = new Vector2(textBox.anchoredPosition.x,
                         textBox.anchoredPosition.y + options[0].rectTransform.anchoredPosition.y + (textBox.sizeDelta.y / 2));
                 
-                background.rectTransform.sizeDelta = new Vector2(textBox.sizeDelta.x-padding,options[0].rectTransform.sizeDelta.y+10);
+                selectionHighlight.rectTransform.sizeDelta = new Vector2(textBox.sizeDelta.x-padding,options[0].rectTransform.sizeDelta.y+10);
 
                 if (useFadeEffect)
                 {
@@ -1069,7 +1069,7 @@ namespace LORMEZA {
             canvasGroup.blocksRaycasts = true;
 
             bool canPress = true;
-            var i2 = 0;
+            var selectedIndex = 0;
 
             this.eatNextInput = true;
 
@@ -1087,20 +1087,20 @@ namespace LORMEZA {
                 {
                     if (dir != 0)
                     {
-                        i2-= dir;
+                        selectedIndex-= dir;
 
-                        if (i2 < 0)
+                        if (selectedIndex < 0)
                         {
-                            i2 = options.Length - 1;
+                            selectedIndex = options.Length - 1;
                         }
 
-                        if (i2 >= options.Length)
+                        if (selectedIndex >= options.Length)
                         {
-                            i2 = 0;
+                            selectedIndex = 0;
                         }
 
                         GameManager.instance.navSound.Play();
-                        background.rectTransform.sizeDelta = new Vector2(background.rectTransform.sizeDelta.x,options[i2].rectTransform.sizeDelta.y+10);
+                        selectionHighlight.rectTransform.sizeDelta = new Vector2(selectionHighlight.rectTransform.sizeDelta.x,options[selectedIndex].rectTransform.sizeDelta.y+10);
                         
                         // Allows one step per push. The stick must return to centre before the
                         // next move.
@@ -1118,8 +1118,8 @@ namespace LORMEZA {
                     }
                 }
                 
-                background.rectTransform.anchoredPosition = new Vector2(textBox.anchoredPosition.x,
-                    textBox.anchoredPosition.y + options[i2].rectTransform.anchoredPosition.y + (textBox.sizeDelta.y / 2));
+                selectionHighlight.rectTransform.anchoredPosition = new Vector2(textBox.anchoredPosition.x,
+                    textBox.anchoredPosition.y + options[selectedIndex].rectTransform.anchoredPosition.y + (textBox.sizeDelta.y / 2));
 
                 yield return null;
             }
@@ -1134,7 +1134,7 @@ namespace LORMEZA {
             {
                 Destroy(divider.gameObject);
             }
-            Destroy(background.gameObject);
+            Destroy(selectionHighlight.gameObject);
 
             if (speaker != null)
             {
@@ -1145,7 +1145,7 @@ namespace LORMEZA {
             GameManager.instance.confirmSound.Play();
             // The filtered array index maps back through DialogueOptionID, so hiding unavailable
             // options does not shift which option is reported.
-            onOptionSelected(dialogueOptions[i2].DialogueOptionID);
+            onOptionSelected(dialogueOptions[selectedIndex].DialogueOptionID);
         }
 
         private void Redact(CensorData[] censors)
